@@ -8,6 +8,7 @@ namespace SelveRel.OneClickTrading.NET.ChartModel
     {
         Red,
         Yellow,
-        Green
+        Green,
+        Empty
     }
 }

@@ -150,8 +150,8 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
 
                 if (_dm != null)
                 {
-                    newSize.Width = newSize.Width*_dm.MainFormScale;
-                    newSize.Height = newSize.Height*_dm.MainFormScale;
+                    newSize.Width = newSize.Width*(double)_dm.MainFormScale;
+                    newSize.Height = newSize.Height*(double)_dm.MainFormScale;
                 }
 
                 // Исполняем макрокоманду

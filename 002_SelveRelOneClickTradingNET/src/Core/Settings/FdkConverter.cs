@@ -164,7 +164,7 @@ namespace SelveRel.OneClickTrading.NET.Core.Settings
             return dataFeedSymbolName;
         }
        	
-		public static TradeRecordType OrderTypeToTradeRecordType(int orderType)
+		public static TradeRecordType OrderTypeToTradeRecordType(this int orderType)
         {
             // Types 2 and 3 map to Limit and 4 and 5 to Stop; every other value, including unknown
             // ones, maps to Market.
@@ -182,7 +182,7 @@ namespace SelveRel.OneClickTrading.NET.Core.Settings
             }
         }
 
-        internal static TradeRecordSide OrderTypeToTradeRecordSide(int orderType)
+        internal static TradeRecordSide OrderTypeToTradeRecordSide(this int orderType)
         {
             // Even types 0, 2 and 4 are Buy; everything else, including unknown values, is Sell.
             switch (orderType)
@@ -259,7 +259,7 @@ namespace SelveRel.OneClickTrading.NET.Core.Settings
         /// <param name="metaSymbolName">Полное имя символа .</param>
         /// <param name="marginCalcMode">Режим расчета маржи</param>
         /// <returns>Сокращенное имя символа.</returns>
-        public static string GetCutSymbolNameByMetaSymbolName(string metaSymbolName, int marginCalcMode)
+        public static string GetCutSymbolNameByMetaSymbolName(this string metaSymbolName, int marginCalcMode)
         {
             // Modes 1 and 3 keep the full name; other modes are cut to the matched part, or kept
             // whole when nothing matches.
