@@ -1,0 +1,4 @@
+// DataFeedBuilder.cs imports this namespace; nothing of the plug-in's is declared in it.
+namespace SelveRel.OneClickTrading.NET.Core.Connector
+{
+}
