@@ -20,7 +20,7 @@ namespace ZalraVo.Common.Tasks
         }
 
         public TaskSerializer(int maxDegreeOfParallelism)
-            : this(new System.Threading.Tasks.Schedulers.LimitedConcurrencyLevelTaskScheduler(maxDegreeOfParallelism))
+            : this(new ConcurrentExclusiveSchedulerPair(TaskScheduler.Default, maxDegreeOfParallelism).ConcurrentScheduler)
         {
         }
 

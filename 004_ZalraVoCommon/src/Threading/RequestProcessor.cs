@@ -5,12 +5,6 @@ using System.Threading;
 
 namespace ZalraVo.Common.Threading
 {
-    public interface IRequestSteram<T>
-    {
-        void Close(bool completeAllRequests);
-        T Next(int timeout);
-    }
-
     /// <summary>
     /// Worker threads pull requests from an IRequestSteram, polling with a 1 s timeout so they
     /// notice Close.
