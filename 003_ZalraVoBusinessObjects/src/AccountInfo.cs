@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace ZalraVo.BusinessObjects
 {
@@ -23,5 +25,24 @@ namespace ZalraVo.BusinessObjects
         /// back.
         /// </summary>
         IEnumerable<IOrderModel> Orders { get; }
+    }
+
+    /// <summary>
+    /// One account as the server sends it in snapshots, reports and notifications.
+    /// </summary>
+    [DataContract]
+    public class AccountInfo : IExtensibleDataObject
+    {
+        [NonSerialized]
+        private ExtensionDataObject theData;
+
+        [DataMember]
+        public int AccountId { get; set; }
+
+        public virtual ExtensionDataObject ExtensionData
+        {
+            get { return theData; }
+            set { theData = value; }
+        }
     }
 }

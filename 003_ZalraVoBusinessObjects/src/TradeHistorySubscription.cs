@@ -22,7 +22,7 @@ namespace ZalraVo.BusinessObjects
         /// </summary>
         public bool MatchesSubscription(TradeReport report)
         {
-            if (Mode == AccountHistoryModes.TradeOnly)
+            if (Mode == AccountHistoryModes.FillCapture)
                 return report.TrType == TradeTransTypes.OrderFilled;
             else if (Mode == AccountHistoryModes.Full)
                 return true;
