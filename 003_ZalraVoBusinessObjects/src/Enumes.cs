@@ -234,5 +234,5 @@ namespace ZalraVo.Common.Business
         DateTime Time { get; }
     }
 
-    public enum FxPriceType { Bid, Ask }
+    public enum FxPriceType { Bid, Ask, None }
 }

@@ -1,4 +1,4 @@
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using System;
 using System.Globalization;
 using ZalraVo.BusinessObjects;

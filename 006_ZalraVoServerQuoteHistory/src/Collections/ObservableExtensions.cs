@@ -448,15 +448,4 @@ namespace ZalraVo.Server.QuoteHistory.Collections
 
         public T Value { get { return this.value; } }
     }
-
-    /// <summary>
-    /// Chooses which item(s) MergeByKeyOrder emits when the source and target keys are equal.
-    /// </summary>
-    public enum MergeOption
-    {
-        UseTarget,
-        UseSource,
-        UseBothSourceFirst,
-        UseBothTargetFirst,
-    }
 }

@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
 using ZalraVo.BusinessObjects;
 using ZalraVo.Common.Business;
+using ZalraVo.Server.Monitoring;
+using ZalraVo.Server.QuoteHistory.Caching;
 using ZalraVo.Server.QuoteHistory.Collections;
+using ZalraVo.Server.QuoteHistory.Serialization;
 using ZalraVo.Server.QuoteHistory.Store;
 
 namespace ZalraVo.Server.QuoteHistory.Engine
@@ -14,6 +18,16 @@ namespace ZalraVo.Server.QuoteHistory.Engine
         private readonly FxPriceType priceType;
 
         private bool secondPassSyncInProgress;
+
+        /// <summary>
+        /// Bars of one periodicity and price type, written with BarFormatter; each chunk part holds
+        /// at most maxCountPerChunk bars.
+        /// </summary>
+        public BarHistory(string symbol, Periodicity periodicity, FxPriceType priceType, IFileChunkStore fileChunkStore, FeedTickId? lastTickId, int maxCountPerChunk, ICache cache, bool cacheFiles, Func<ITransaction> transactionFactory, ReaderWriterLockSlim appendLock, ReaderWriterLockSlim flushLock, IMonitoringService monitoringService)
+            : base(symbol, periodicity, fileChunkStore, BarFormatter.Instance, lastTickId, cache, cacheFiles, transactionFactory, (id, items) => new ChunkBarsBuilder(id, maxCountPerChunk, periodicity, priceType, items), appendLock, flushLock, monitoringService)
+        {
+            this.priceType = priceType;
+        }
 
         public static string CreateFileNameWithoutExtension(Periodicity periodicity, FxPriceType priceType)
         {
@@ -47,13 +61,13 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                     // Chains still waiting in the flush queue are serialized and added to the
                     // stored chunks, so the file list includes history not yet written.
                     var pendingChains = state.FlushQueue.Concat(new[] { currentChain });
-                    fileChunks = new AppendedChunkSource<FileChunk>(FileChunkStore, pendingChains.Select(x => x.Serialize(Serializer, alwaysWriteHash: true, leaveOpen: true)))
+                    fileChunks = new AppendedChunkSource<FileChunk>(FileChunkStore, pendingChains.Select(x => x.Serialize(Serializer, cacheResult: true, threadSafe: true)))
                         .Enumerate(true, period, chunkId => chunkId <= currentChain.Id);
                 }
                 else
                 {
                     var sourceStore = state.FlushQueue.Any()
-                        ? (IChunkSource<FileChunk>)new AppendedChunkSource<FileChunk>(FileChunkStore, state.FlushQueue.Select(x => x.Serialize(Serializer, alwaysWriteHash: true, leaveOpen: true)))
+                        ? (IChunkSource<FileChunk>)new AppendedChunkSource<FileChunk>(FileChunkStore, state.FlushQueue.Select(x => x.Serialize(Serializer, cacheResult: true, threadSafe: true)))
                         : FileChunkStore;
 
                     // With an empty current chain, only chunks before its id are listed, which
@@ -201,7 +215,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                 // last tick among the ids that followed it.
                 var tickIdBuffer = new List<FeedTickId>() { LastTickId.Value };
 
-                var builder = new ChunkBarsBuilder(new ChunkId(syncPeriod, 0), maxBarsPerChunk: int.MaxValue, periodicity: Periodicity, priceType: priceType, bars: syncBars);
+                var builder = new ChunkBarsBuilder(new ChunkId(syncPeriod, 0), maxCount: int.MaxValue, barPeriodicity: Periodicity, priceType: priceType, bars: syncBars);
                 // Ticks that arrive before the second pass runs are applied to a builder over the
                 // merged bars. The ids of ticks in the last local bar's period are kept for the
                 // volume correction.
@@ -214,8 +228,8 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                 });
 
                 secondPass = new SecondPassSync(
-                    begin: () => SecondPassSync(syncPeriod, secondPassSyncInterval, tickIdBuffer, builder, syncSource),
-                    end: subscription.Dispose);
+                    execute: () => SecondPassSync(syncPeriod, secondPassSyncInterval, tickIdBuffer, builder, syncSource),
+                    dispose: subscription.Dispose);
             }
             else
             {
@@ -262,8 +276,8 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             if (builder == null)
                 return null;
 
-            var current = builder.GetSnapshot(copyItems: true);
-            var part = builder.GetSnapshot(copyItems: false);
+            var current = builder.GetSnapshot(includeLast: true);
+            var part = builder.GetSnapshot(includeLast: false);
             var flushQueue = FlushQueue.Values;
 
             return new BarHistoryState(current, part, flushQueue, FirstItem, LastTickId);
@@ -342,7 +356,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             MarketHistoryItemsReport<HistoryBar> barReport, RangeLimits<DateTime> barRange, out Crc32Hash lastChunkHash)
         {
             lastChunkHash = default(Crc32Hash);
-            var memBars = builder.GetSnapshot(copyItems: true).Items.ToList();
+            var memBars = builder.GetSnapshot(includeOpenedBar: true).Items.ToList();
             var fileBars = barReport.Items.TakeWhile(bar => bar.Time <= barRange.End).ToArray();
 
             // Patch last imported bar since it contains incomplete volume.
@@ -404,7 +418,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             }
 
             var context = new HistoryContext(
-                availableRange: new RangeLimits<DateTime>(barReport.AvailableFrom, barReport.AvailableTo),
+                availabilityLimits: new RangeLimits<DateTime>(barReport.AvailableFrom, barReport.AvailableTo),
                 lastTickId: tickIdBuffer.Count > 0 ? tickIdBuffer.Last() : LastTickId
             );
 

@@ -154,7 +154,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
         public AppendResult Append(TickValue tick)
         {
             DateTime time = tick.Time;
-            decimal price = priceType == FxPriceType.BestBid ? tick.BestBid.Price : tick.BestAsk.Price;
+            decimal price = priceType == FxPriceType.Bid ? tick.BestBid.Price : tick.BestAsk.Price;
             return Append(time, price);
         }
 

@@ -60,7 +60,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             logger.Info(() => "Initializing history...");
 
             this.state = monitoringService.RegisterMonitoringState(parentComponent, "HistoryManager");
-            this.state.ChangeState(StateCodes.Constructed, SeverityCodes.Information, "HistoryManager is created!");
+            this.state.ChangeState(StateCodes.Initializing, SeverityCodes.Info, "HistoryManager is created!");
 
             updateLock = new object();
 
@@ -85,7 +85,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             // A zero period makes the timer fire once; OnFlushTimerElapsed re-arms it.
             flushTimer.Change(flushInterval, TimeSpan.Zero);
 
-            this.state.ChangeState(StateCodes.OK, SeverityCodes.Information, "HistoryManager is successfully initialized!");
+            this.state.ChangeState(StateCodes.Normal, SeverityCodes.Info, "HistoryManager is successfully initialized!");
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 
         public void Dispose()
         {
-            state.ChangeState(StateCodes.Disposing, SeverityCodes.Information, "HistoryManager is disposing.");
+            state.ChangeState(StateCodes.Deinitializing, SeverityCodes.Info, "HistoryManager is disposing.");
             try
             {
                 lock (disposeLock)
@@ -396,11 +396,11 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             }
             catch (Exception ex)
             {
-                this.state.ChangeState(StateCodes.Failed, SeverityCodes.Critical, "HistoryManager is failed to dispose!");
+                this.state.ChangeState(StateCodes.DeinitializationFailed, SeverityCodes.Fatal, "HistoryManager is failed to dispose!");
                 logger.Error(() => "Failed to dispose History Manager.", ex);
                 throw;
             }
-            this.state.ChangeState(StateCodes.Disposed, SeverityCodes.Information, flushOnDispose ? "HistoryManager is flushed/disposed." : "HistoryManager is disposed.");
+            this.state.ChangeState(StateCodes.Deinitialized, SeverityCodes.Info, flushOnDispose ? "HistoryManager is flushed/disposed." : "HistoryManager is disposed.");
         }
 
         #endregion
@@ -413,7 +413,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             }
             catch (Exception e)
             {
-                this.state.ChangeState(StateCodes.Almost, SeverityCodes.Critical, "HistoryManager failed to flush.");
+                this.state.ChangeState(StateCodes.Broken, SeverityCodes.Fatal, "HistoryManager failed to flush.");
                 // The third argument is passed with each flush failure log entry; a failed flush
                 // still re-arms the timer below, so flushing keeps retrying each minute.
                 logger.Error(() => "Failed to flush History Manager.", e, TimeSpan.FromMinutes(10));

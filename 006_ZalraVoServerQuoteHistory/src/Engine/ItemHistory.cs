@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
 using ZalraVo.BusinessObjects;
 using ZalraVo.Common;
 using ZalraVo.Common.Business;

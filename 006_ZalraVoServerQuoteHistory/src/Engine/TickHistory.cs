@@ -2,11 +2,14 @@ using ZalraVo.BusinessObjects;
 using ZalraVo.BusinessObjects.Messaging;
 using ZalraVo.Common.Time;
 using ZalraVo.Server.Monitoring;
+using ZalraVo.Server.QuoteHistory.Caching;
 using ZalraVo.Server.QuoteHistory.Collections;
+using ZalraVo.Server.QuoteHistory.Serialization;
 using ZalraVo.Server.QuoteHistory.Store;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 namespace ZalraVo.Server.QuoteHistory.Engine
 {
   /// <summary>
@@ -21,6 +24,16 @@ namespace ZalraVo.Server.QuoteHistory.Engine
     public static readonly Periodicity TickPeriodicity = Periodicity.None;
     private readonly bool includeLevel2;
     private readonly ILogger logger;
+    /// <summary>
+    /// Ticks have no bar periodicity; each chunk part holds at most maxCountPerChunk ticks. The
+    /// last tick id is set later through InitLastTickId.
+    /// </summary>
+    public TickHistory(string symbol, IFileChunkStore fileChunkStore, bool includeLevel2, IFormatter<TickValue> formatter, int maxCountPerChunk, ICache cache, bool cacheFiles, Func<ITransaction> transactionFactory, ReaderWriterLockSlim appendLock, ReaderWriterLockSlim flushLock, IMonitoringService monitoringService)
+      : base(symbol, TickHistory.TickPeriodicity, fileChunkStore, formatter, new FeedTickId?(), cache, cacheFiles, transactionFactory, (id, items) => new ChunkTicksBuilder(id, maxCountPerChunk, items), appendLock, flushLock, monitoringService)
+    {
+      this.includeLevel2 = includeLevel2;
+      this.logger = monitoringService.GetLogger<TickHistory>();
+    }
     /// <summary>
     /// Picks the file name stem for the tick kind: "ticks level2" when depth is included, "ticks"
     /// otherwise.
@@ -41,7 +54,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
       DateTime to)
     {
       MarketHistoryFileReport marketHistoryFileReport = new MarketHistoryFileReport();
-      this.QueryHistoryFile(state, to, (MarketHistoryReport) marketHistoryFileReport);
+      this.QueryHistoryFile(state, to, (MarketHistoryFileReport) marketHistoryFileReport);
       return marketHistoryFileReport;
     }
     protected override IList<ChainChunk<TickValue>> MergeWithCurrentPeriod(
@@ -140,7 +153,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
       // Returns null until a chain builder exists.
       if (this.CurrentChainBuilder == null)
         return (HistoryState<TickValue>) null;
-      return new HistoryState<TickValue>(tickBuilder.GetSnapshot(true), (IList<TickValue>) FlushQueue.Values, this.FirstItem, this.LastTickId);
+      return new HistoryState<TickValue>(tickBuilder.GetSnapshot(true), (IEnumerable<ChainChunk<TickValue>>) FlushQueue.Values, this.FirstItem, this.LastTickId);
     }
     protected override TickValue CreateItem(TickValue tick)
     {

@@ -9,7 +9,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
   public class UnknownPeriodicityFault : ServerFault
   {
     public UnknownPeriodicityFault()
-      : base(FaultCodes.UnknownPeriodicity)
+      : base(FaultCodes.PeriodicityNotFound)
     {
     }
   }

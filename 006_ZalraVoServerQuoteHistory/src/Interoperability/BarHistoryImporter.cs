@@ -180,7 +180,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                 var bw = barFileWrapper.Value;
 
                 // The whole chunk is read because it is rewritten as a whole.
-                var existingBars = barsStore.Enumerate(periodicity, ascending: true, startsAt: chunkPeriod.StartsAt, predicate: barTime => barTime < chunkPeriod.EndsAt)
+                var existingBars = barsStore.Enumerate(periodicity, ascending: true, startFrom: chunkPeriod.StartsAt, takeWhile: barTime => barTime < chunkPeriod.EndsAt)
                     .ToArray();
 
                 // Persistent bars override existing bars at equal times; non-persistent bars only
@@ -244,7 +244,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                 var stopTime = childEndBarTime + child;
 
                 return parentPersister
-                    .Enumerate(parent, ascending: true, startsAt: childStartBarTime, predicate: barTime => barTime < stopTime)
+                    .Enumerate(parent, ascending: true, startFrom: childStartBarTime, takeWhile: barTime => barTime < stopTime)
                     .Deduce(child);
             }
 

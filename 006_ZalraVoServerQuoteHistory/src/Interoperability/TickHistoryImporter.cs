@@ -10,7 +10,6 @@ using ZalraVo.BusinessObjects;
 using ZalraVo.Common;
 using ZalraVo.Common.Business;
 using ZalraVo.Common.Time;
-using ZalraVo.Server.Common;
 using ZalraVo.Server.Monitoring;
 using ZalraVo.Server.QuoteHistory.Collections;
 using ZalraVo.Server.QuoteHistory.Engine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZalraVo.BusinessObjects;
 using ZalraVo.Common.Business;
-using ZalraVo.Server.Common;
+using ZalraVo.Common.Time;
 using ZalraVo.Server.QuoteHistory.Collections;
 using ZalraVo.Server.QuoteHistory.Engine;
 using ZalraVo.Server.QuoteHistory.Serialization;

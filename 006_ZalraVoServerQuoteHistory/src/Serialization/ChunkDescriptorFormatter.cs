@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using ZalraVo.Common.Time;
 using ZalraVo.Server.QuoteHistory.Store;
-using Crc32Hash = ZalraVo.Server.QuoteHistory.Store.Crc32Hash;
+using Crc32Hash = ZalraVo.Server.QuoteHistory.Crc32Hash;
 
 namespace ZalraVo.Server.QuoteHistory.Serialization
 {

@@ -40,6 +40,15 @@ namespace ZalraVo.Server.QuoteHistory.Store
       get { return this.id; }
     }
 
+    /// <summary>
+    /// Thread-safe, and the file is kept for later calls.
+    /// </summary>
+    public FileChunk Serialize<TList>(ZipSerializer<T, TList> serializer)
+      where TList : IList<T>, new()
+    {
+      return Serialize(serializer, true, true);
+    }
+
     public FileChunk Serialize<TList>(ZipSerializer<T, TList> serializer, bool cacheResult, bool threadSafe)
       where TList : IList<T>, new()
     {
@@ -56,7 +65,7 @@ namespace ZalraVo.Server.QuoteHistory.Store
         return Serialize(serializer, cacheResult);
     }
 
-    private FileChunk Serialize<TList>(ZipSerializer<T, TList> serializer, bool cacheResult)
+    public FileChunk Serialize<TList>(ZipSerializer<T, TList> serializer, bool cacheResult)
       where TList : IList<T>, new()
     {
       if (fileChunk != null)
@@ -198,7 +207,7 @@ namespace ZalraVo.Server.QuoteHistory.Store
     /// Example with hourly periodicity: 10:20 aligns to 11:00 ascending and to 10:00 descending;
     /// 10:00 stays 10:00 in both directions.
     /// </summary>
-    public static DateTime AlignQueryTime(DateTime time, Periodicity periodicity, bool ascending)
+    public static DateTime AlignQueryTime(this DateTime time, Periodicity periodicity, bool ascending)
     {
       var periodStart = periodicity.GetPeriodStartTime(time);
       if (ascending && periodStart < time)
