@@ -93,7 +93,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
                 _fmt.Serialize(stream, _itemsCache);
                 if (transaction != null)
                 {
-                    Alphaleonis.Win32.Filesystem.File.WriteAllBytes(transaction, _filePath, stream.ToArray());
+                    Alphaleonis.Win32.Filesystem.File.WriteAllBytesTransacted(transaction, _filePath, stream.ToArray());
                 }
                 else
                 {
@@ -110,7 +110,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
             {
                 return;
             }
-            using (var stream = transaction == null ? new MemoryStream(Alphaleonis.Win32.Filesystem.File.ReadAllBytes(_filePath)) : new MemoryStream(Alphaleonis.Win32.Filesystem.File.ReadAllBytes(transaction, _filePath)))
+            using (var stream = transaction == null ? new MemoryStream(Alphaleonis.Win32.Filesystem.File.ReadAllBytes(_filePath)) : new MemoryStream(Alphaleonis.Win32.Filesystem.File.ReadAllBytesTransacted(transaction, _filePath)))
             {
                 // An empty file, as created by the constructor, leaves the current cache
                 // untouched.

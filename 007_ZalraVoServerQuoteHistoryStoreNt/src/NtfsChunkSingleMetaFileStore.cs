@@ -5,10 +5,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Alphaleonis.Win32.Filesystem;
 using ZalraVo.Common.Collections;
-using ZalraVo.Common.IO;
 using ZalraVo.Common.Time;
 using ZalraVo.Server.Monitoring;
-using ZalraVo.Server.QuoteHistory.Core;
 using ZalraVo.Server.QuoteHistory.Serialization;
 
 #endregion

@@ -4,10 +4,8 @@ using System;
 using System.Collections.Generic;
 using Alphaleonis.Win32.Filesystem;
 using ZalraVo.Common.Collections;
-using ZalraVo.Common.IO;
 using ZalraVo.Common.Time;
 using ZalraVo.Server.Monitoring;
-using ZalraVo.Server.QuoteHistory.Core;
 using ZalraVo.Server.QuoteHistory.Serialization;
 
 #endregion
@@ -232,7 +230,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
             }
             else
             {
-                Directory.CreateDirectory(transaction.InnerTransaction, folderPath);
+                Directory.CreateDirectoryTransacted(transaction.InnerTransaction, folderPath);
             }
         }
 
@@ -264,7 +262,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
                 return System.IO.File.ReadAllBytes(path);
             }
             // The transacted read sees files written earlier in the same uncommitted transaction.
-            return File.ReadAllBytes(transaction.InnerTransaction, path);
+            return File.ReadAllBytesTransacted(transaction.InnerTransaction, path);
         }
 
         /// <summary>
@@ -281,7 +279,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
             }
             else
             {
-                File.WriteAllBytes(transaction.InnerTransaction, path, content);
+                File.WriteAllBytesTransacted(transaction.InnerTransaction, path, content);
             }
         }
 
@@ -298,7 +296,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
             }
             else
             {
-                File.Delete(transaction.InnerTransaction, path);
+                File.DeleteTransacted(transaction.InnerTransaction, path);
             }
         }
 

@@ -6,7 +6,6 @@ using ZalraVo.BusinessObjects;
 using ZalraVo.Common.Business;
 using ZalraVo.Common.Time;
 using ZalraVo.Server.Monitoring;
-using ZalraVo.Server.QuoteHistory.Core;
 using ZalraVo.Server.QuoteHistory.Engine;
 using ZalraVo.Server.QuoteHistory.Serialization;
 
@@ -94,7 +93,7 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
                 try
                 {
                     // Fails if a folder for the new symbol already exists.
-                    Directory.Move(transaction, oldFolderPath, newFolderPath);
+                    Directory.MoveTransacted(transaction, oldFolderPath, newFolderPath);
                     transaction.Commit();
                 }
                 catch
@@ -118,12 +117,12 @@ namespace ZalraVo.Server.QuoteHistory.Store.Ntfs
             using (var transaction = new KernelTransaction())
             {
                 // The existence check runs in the same transaction as the delete.
-                if (Directory.Exists(transaction, symbolFolderPath))
+                if (Directory.ExistsTransacted(transaction, symbolFolderPath))
                 {
                     try
                     {
                         // Deletes recursively, including read-only files.
-                        Directory.Delete(transaction, symbolFolderPath, true, true);
+                        Directory.DeleteTransacted(transaction, symbolFolderPath, true, true);
                         transaction.Commit();
                         return true;
                     }
