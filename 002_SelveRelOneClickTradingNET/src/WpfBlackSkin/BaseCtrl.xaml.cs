@@ -280,7 +280,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
         {
             grdDepthOfMarket.Height = grdDepthOfMarketBaseH + ScrollL2Items.Height;
 
-            if (_arStackItemSize.Length > 1)
+            if (ArStackItemSize.Length > 1)
             {
                 Size sz = new Size(grdDepthOfMarket.Width, grdDepthOfMarket.Height);
                 Size szPx = GetElementPixelSize2(grdDepthOfMarket, sz);
