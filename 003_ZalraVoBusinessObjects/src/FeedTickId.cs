@@ -57,7 +57,7 @@ namespace ZalraVo.BusinessObjects
 
         public string ToString(bool useShortTimeFormat)
         {
-            var timeStr = time.ToString(useShortTimeFormat ? TimeFormat : DateTimeFormat);
+            var timeStr = time.ToString(useShortTimeFormat ? TimeFormat : DateTimeFormat, CultureInfo.InvariantCulture);
             // Index zero is left out of the text, so Parse reads a string without a separator as
             // index 0.
             return index == 0 ? timeStr : timeStr + IndexSeparator + index;

@@ -885,7 +885,7 @@ namespace ZalraVo.BusinessObjects
         }
 
         /// <summary>
-        /// Drops the old entry by id and the given name, then re-adds it under the current
+        /// Drops the old entry by id and its old name, then re-adds it under the current
         /// security; an unknown security leaves the symbol removed.
         /// </summary>
         public void UpdateSymbol(short id, string symbol, string security)
@@ -897,7 +897,7 @@ namespace ZalraVo.BusinessObjects
                 if (_symbolsById.TryGetValue(id, out _sym))
                 {
                     _symbolsById.Remove(id);
-                    _symbolsByName.Remove(symbol);
+                    _symbolsByName.Remove(_sym);
                 }
                 ManagerRightsSecurity sec;
                 if (_securitiesByName.TryGetValue(security, out sec))
