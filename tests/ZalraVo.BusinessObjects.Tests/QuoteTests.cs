@@ -68,7 +68,7 @@ namespace ZalraVo.BusinessObjects.Tests
         [InlineData("536870912", false, typeof(OverflowException))]
         [InlineData("1.12345678", false, typeof(OverflowException))]
         [InlineData("536870911.49999999", true, typeof(OverflowException))] // rounds up past the mantissa
-        [InlineData("536870911.99999999", true, typeof(OverflowException))] // above the largest value that rounds into range
+        [InlineData("536870911.99999999", true, typeof(OverflowException))] // above the bound checked before rounding
         public void ValuesOutsideTheLimitsAreRejected(string text, bool allowLoss, Type error)
         {
             Assert.Throws(error, () => new Price(Dec(text), allowLoss));
