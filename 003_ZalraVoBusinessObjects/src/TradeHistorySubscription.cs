@@ -17,7 +17,7 @@ namespace ZalraVo.BusinessObjects
         public string Id { get; set; }
 
         /// <summary>
-        /// TradeOnly matches only OrderFilled reports and Full matches all. Any other mode throws
+        /// FillCapture matches only OrderFilled reports and Full matches all. Any other mode throws
         /// InvalidOperationException rather than returning false.
         /// </summary>
         public bool MatchesSubscription(TradeReport report)
