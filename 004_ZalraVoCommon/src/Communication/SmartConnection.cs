@@ -160,6 +160,8 @@ namespace ZalraVo.Common.Communication
                     {
                         ChangeState(ConnectionState.Connected);
                         isReconnect = false;
+                        if (!IsEnabled)
+                            InvokeManageConnection();
                     }
                     else
                     {

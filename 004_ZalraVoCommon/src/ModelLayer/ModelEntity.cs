@@ -137,7 +137,7 @@ namespace ZalraVo.Common.ModelLayer
         {
             ModelStates commitState = ModelStates.Unchanged;
 
-            if (State == ModelStates.Added || HasBeenAdded && !HasBeenRemoved)
+            if (State == ModelStates.Added || HasBeenAdded && !HasBeenRemoved && State != ModelStates.Removed)
                 commitState = ModelStates.Added;
 
             if (State == ModelStates.Modified || HasBeenModified)
@@ -201,8 +201,9 @@ namespace ZalraVo.Common.ModelLayer
                     OnApply(commitState);
                 }
                 catch { }
-                // A net removal is raised to the owning collections, which drop the entity.
-                if (commitState == ModelStates.Removed)
+                // A removal, also of an entity added in this transaction, is raised to the owning
+                // collections, which drop the entity.
+                if (IsRemoved || HasBeenRemoved)
                     OnRemovedFromModel();
             }
 

@@ -121,7 +121,8 @@ namespace ZalraVo.Common.Tasks
 
         public void Start(TaskCreationOptions options = TaskCreationOptions.None)
         {
-            Factory.StartNew(MoveNextInternal, CancelToken, options, GetScheduler());
+            Factory.StartNew(MoveNextInternal, CancelToken, options, GetScheduler())
+                .ContinueWith(t => SetCanceled(), TaskContinuationOptions.OnlyOnCanceled);
         }
 
         public void Continue(Task taskToContinue, TaskContinuationOptions options = TaskContinuationOptions.None)

@@ -77,7 +77,7 @@ namespace ZalraVo.Common.Threading
         protected override void DoTask(IBasicTaskContext context)
         {
             if (funcTaskDefinition != null)
-                funcTaskDefinition(context);
+                result = funcTaskDefinition(context);
             if (actionTaskDefinition != null)
                 actionTaskDefinition(context);
         }
@@ -105,7 +105,7 @@ namespace ZalraVo.Common.Threading
         protected override void DoTask(IBasicTaskContext context)
         {
             if (funcTaskDefinition != null)
-                funcTaskDefinition(this);
+                result = funcTaskDefinition(this);
             if (actionTaskDefinition != null)
                 actionTaskDefinition(this);
         }
@@ -142,7 +142,7 @@ namespace ZalraVo.Common.Threading
         protected override void DoTask(IBasicTaskContext context)
         {
             if (funcTaskDefinition != null)
-                funcTaskDefinition(this);
+                result = funcTaskDefinition(this);
             if (actionTaskDefinition != null)
                 actionTaskDefinition(this);
         }

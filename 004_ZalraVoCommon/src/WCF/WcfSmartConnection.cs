@@ -36,8 +36,8 @@ namespace ZalraVo.Common.WCF
 
         protected override bool Connect()
         {
-            // Stays true if the client cannot even be created after a communication failure.
-            bool connected = true;
+            // Stays false if the client cannot be created or opened.
+            bool connected = false;
             try
             {
                 client = CreateClient();
@@ -47,9 +47,7 @@ namespace ZalraVo.Common.WCF
 
                 try
                 {
-                    // The result of OpenRequest is inverted before being returned, and any
-                    // exception it throws leaves the method returning true.
-                    connected = !OpenRequest(client);
+                    connected = OpenRequest(client);
                 }
                 catch (Exception)
                 {
