@@ -193,10 +193,9 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                     {
                         // removing bars which lay in the past to fix missing ticks
                         int i = syncBars.Count - 1;
-                        // This loop stops only at a synced bar earlier than the last local bar. If
-                        // every synced bar is at or after that time, the index drops below zero
-                        // and the access throws.
-                        while (syncBars[i].Time >= lastCurrentBar.Time)
+                        // This loop stops at a synced bar earlier than the last local bar, or when
+                        // every synced bar is at or after that time.
+                        while (i >= 0 && syncBars[i].Time >= lastCurrentBar.Time)
                         {
                             syncBars.RemoveAt(i);
                             i--;

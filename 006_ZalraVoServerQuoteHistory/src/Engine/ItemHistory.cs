@@ -189,12 +189,9 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 
 		public void StopAppend()
 		{
-			// Only a read lock is taken; startAppendId is a single field and this lock just keeps
-			// the reset from running during an append or sync that holds the write lock.
-			using (this.appendLock.GetReadLock())
-			{
-				startAppendId = null;
-            }
+			// The caller, SymbolHistory, holds appendLock for writing, which keeps the reset from
+			// running during an append or sync.
+			startAppendId = null;
 		}
 
 		public MarketHistoryItemsReport<TItem> QueryItems(TState state, DateTime to, int maxCount)
@@ -467,6 +464,11 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 							currentChainBuilder = chainBuilderFactory(last.Id, last.Items);
 							lastChunkHash = crc32;
 						}
+
+						// Synced items before the first one, or into an empty history, move the first
+						// item back, so AvailableFrom covers the synced history.
+						if (chains.Count > 0 && chains[0].Items.Count > 0 && (firstItem.Time == default(DateTime) || chains[0].Items[0].Time < firstItem.Time))
+							firstItem = chains[0].Items[0];
 
 						UpdateMetaFile();
 					}

@@ -157,8 +157,8 @@ namespace ZalraVo.Server.QuoteHistory.Engine
     }
     protected override TickValue CreateItem(TickValue tick)
     {
-      // Without level 2 the tick is stored as it is; with level 2 only its top of book is kept.
-      if (!this.includeLevel2)
+      // With level 2 the tick is stored as it is; without level 2 only its top of book is kept.
+      if (this.includeLevel2)
         return tick;
       return tick.GetTopOfTheBook();
     }
