@@ -736,9 +736,9 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
             where TList : IList<T>, new()
         {
             var affectedTicks = chainStore.Enumerate(itemPeriodicity, true, period.StartsAt, tickTime => tickTime < period.EndsAt, transaction).ToArray();
-            // Existing and imported items are merged by time; on equal times UseSource keeps the
-            // imported item and UseTarget keeps the stored one.
-            var committedTicks = affectedTicks.MergeByKeyOrder(importItems, tick => tick.Time, overwriteItemsWithEqualTime ? MergeOption.UseSource : MergeOption.UseTarget).ToArray();
+            // Existing and imported items are merged by time; on equal times UseTarget keeps the
+            // imported item and UseSource keeps the stored one.
+            var committedTicks = affectedTicks.MergeByKeyOrder(importItems, tick => tick.Time, overwriteItemsWithEqualTime ? MergeOption.UseTarget : MergeOption.UseSource).ToArray();
 
             // The period is rewritten only when the merge changed something under the comparer,
             // which spares unchanged chunks.

@@ -35,7 +35,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
             if (!this.cachedChainStores.TryGetValue(symbol, out pair))
             {
                 var symbolHistoryStore = this.historyStore.CreateSymbolHistoryStore(symbol);
-                var tickStore = symbolHistoryStore.CreateTickStore(this.includeLevel2, TimeInterval.Infinite);
+                var tickStore = symbolHistoryStore.CreateTickStore(this.includeLevel2, TimeInterval.Day);
                 // The formatter must match the includeLevel2 flag passed to CreateTickStore, or
                 // stored ticks would be read with the wrong layout.
                 IFormatter<TickValue> tickFormatter = this.includeLevel2 ? (IFormatter<TickValue>)FeedTickLevel2Formatter.Instance : FeedTickFormatter.Instance;

@@ -20,7 +20,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
 {
 
     /// <summary>
-    /// Imports ticks for one instrument into the local store, merging them into per-minute chunks
+    /// Imports ticks for one instrument into the local store, merging them into per-day chunks
     /// and then rebuilding bid and ask bars for the affected range.
     /// </summary>
     public class TickHistoryImporter:IDisposable
@@ -61,7 +61,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
         public IObservable<Unit> ImportTicks(bool overrideExisting)
         {
             // Null ticks pass the filter on purpose: they become default TickValues downstream and
-            // close the current minute buffer.
+            // close the current day buffer.
             IObservable<FeedTick> filteredTicks = importedTicks.Where(tick => tick == null || tick.Symbol == importedSymbol);
             return ImportTicksInternal(filteredTicks, null, overrideExisting);
         }
@@ -77,7 +77,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
 
         private static IChunkStore<ChainChunk<TickValue>> CreateTickChainStore(ISymbolHistoryStore symbolHistoryStore, bool includeLevel2, IFormatter<TickValue> formatter)
         {
-            var tickStore = symbolHistoryStore.CreateTickStore(includeLevel2, TimeInterval.Minute);
+            var tickStore = symbolHistoryStore.CreateTickStore(includeLevel2, TimeInterval.Day);
             return new ChainStore<TickValue, TickValueList>(tickStore, formatter, tickStore.ChunkName, true);
         }
 
@@ -86,7 +86,8 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
             var historyProvider = new TickHistoryProvider(deductionTree.Roots, localHistoryStore, priceType);
             var destStoreFactory = new BarChainStoreFactory(localHistoryStore, priceType);
             var neededPeriodicities = new HashSet<Periodicity>(deductionTree.Roots);
-            return new BarHistoryImporter(localSymbol, importedSymbol, localPeriodicities, neededPeriodicities, deductionTree, historyProvider, destStoreFactory, monitoringService);
+            // The tick provider reads the local store, where the ticks stand under the local symbol.
+            return new BarHistoryImporter(localSymbol, localSymbol, localPeriodicities, neededPeriodicities, deductionTree, historyProvider, destStoreFactory, monitoringService);
         }
 
                 /// <summary>
@@ -123,7 +124,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                 // across the whole requested range even where no ticks arrived.
                 var importInterval = interval ?? minMaxTime;
 
-                // Bars are rebuilt only after every minute has been merged, because Aggregate
+                // Bars are rebuilt only after every day has been merged, because Aggregate
                 // emits once at completion.
                 bidImporter.ImportHistoryBars(importInterval.Start, importInterval.End, true);
                 askImporter.ImportHistoryBars(importInterval.Start, importInterval.End, true);
@@ -139,8 +140,8 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
         }
 
         /// <summary>
-        /// Merges ticks per minute into both the plain and the Level2 stores and returns the
-        /// overall first/last tick time, or null if no minute was merged.
+        /// Merges ticks per day into both the plain and the Level2 stores and returns the
+        /// overall first/last tick time, or null if no day was merged.
         /// </summary>
         private IObservable<TimeLimits> MergeToFiles(IObservable<TickValue> ticks, bool overwriteExisting)
         {
@@ -149,11 +150,11 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                     Observable.Using(() => CreateTickChainStore(symbolStore, false, FeedTickFormatter.Instance), tickStore =>
                         Observable.Using(() => CreateTickChainStore(symbolStore, true, FeedTickLevel2Formatter.Instance), tickLevel2Store =>
                             {
-                                    // Consecutive ticks in the same minute form one buffer. Input
-                                    // out of time order can give several buffers for one minute,
+                                    // Consecutive ticks in the same day form one buffer. Input
+                                    // out of time order can give several buffers for one day,
                                     // and each is merged separately.
                                     var groupedTicksFromFile = ticks
-                                        .BufferUntilChanged(tick => tick != default(TickValue) ? ChunkPeriod.Create(tick.Time, TimeInterval.Minute) : default(ChunkPeriod))
+                                        .BufferUntilChanged(tick => tick != default(TickValue) ? ChunkPeriod.Create(tick.Time, TimeInterval.Day) : default(ChunkPeriod))
                                         .Where(buffer => buffer.Key != default(ChunkPeriod));
                                     return groupedTicksFromFile
                                         .SelectMany(buffer =>
@@ -171,7 +172,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                                             MergeToFile(period, ticksToMerge, tickLevel2Store, TickValue.GetComparer(true), overwriteExisting, ref firstChangedTickTime, ref lastChangedTickTime);
 
                                             // This relies on the buffer being in time order: First
-                                            // and Last are taken as the minute's min and max.
+                                            // and Last are taken as the day's min and max.
                                             return Observable.Return(new TimeLimits
                                             {
                                                 Start = ticksToMerge.First().Time,
@@ -194,8 +195,8 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
         }
 
         /// <summary>
-        /// Reads the stored ticks of one minute, merges the new ones by time, renumbers the ids,
-        /// and rewrites the minute only if something differs under the comparer.
+        /// Reads the stored ticks of one day, merges the new ones by time, renumbers the ids,
+        /// and rewrites the day only if something differs under the comparer.
         /// </summary>
         private static void MergeToFile(ChunkPeriod period, IList<TickValue> ticks, IChunkStore<ChainChunk<TickValue>> ticksStore, IEqualityComparer<TickValue> comparer, bool overwriteExisting, ref DateTime firstChangedTickTime, ref DateTime lastChangedTickTime)
         {
@@ -219,7 +220,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                     lastChangedTickTime = changedTicks.Last().Time;
 
                 byte minute = 0;
-                // The chunk index is a byte and a minute's ticks are split into parts of 32767.
+                // The chunk index is a byte and a day's ticks are split into parts of 32767.
                 // The assert expects fewer than 60 parts.
                 foreach (var minuteTicks in mergedTicks.Buffer(32767))
                 {

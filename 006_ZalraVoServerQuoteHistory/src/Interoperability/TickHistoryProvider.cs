@@ -65,7 +65,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
         private IEnumerable<HistoryBar> GetHistoryBarsInternal(string symbol, Periodicity child, DateTime fromInclusive, DateTime toInclusive)
         {
             using (var symbolStore = historyStore.CreateSymbolHistoryStore(symbol))
-            using (var fileStore = symbolStore.CreateTickStore(false, TimeInterval.Minute))
+            using (var fileStore = symbolStore.CreateTickStore(false, TimeInterval.Day))
             {
                 var ticksStore = new ChainStore<TickValue, TickValueList>(fileStore, FeedTickFormatter.Instance, "ticks", false);
                 IEnumerable<TickValue> ticks;
