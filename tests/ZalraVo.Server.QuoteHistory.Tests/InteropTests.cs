@@ -52,21 +52,30 @@ namespace ZalraVo.Server.QuoteHistory.Tests
             return new Dictionary<string, string> { { imported, Store.Symbol } };
         }
 
-        [Fact]
-        public void ImportsBarsFromAProviderAndExportsThemWithDerivedPeriodicities()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ImportsBarsFromAProviderAndExportsThemWithDerivedPeriodicities(bool keepMinutes)
         {
             using (var store = new Store())
             {
                 var bars = Store.Bars(Store.Ticks(900, 20), Store.M1, FxPriceType.Bid);
                 var provider = new Provider(Store.M1);
                 provider.UpdateHistoryBars("META", Store.M1, bars, true);
-                var manager = new SynchronizationManager(store.History, Map(), store.Periodicities, Store.Monitoring);
+                var local = keepMinutes ? store.Periodicities : new Dictionary<Periodicity, TimeInterval> { { Store.H1, TimeInterval.Day } };
+                var manager = new SynchronizationManager(store.History, Map(), local, Store.Monitoring);
                 manager.ImportBars(provider, true);
 
                 var exported = new Provider(Store.M1, Store.H1);
                 manager.ExportBars(exported, true);
-                Assert.Equal(bars, exported.Bars["META M1"]);
                 Assert.Equal(Store.Bars(bars, Store.H1), exported.Bars["META H1"]);
+                // A provider periodicity not kept here is stored only while the local ones are
+                // derived from it.
+                using (var minutes = new BarChainStoreFactory(store.History, FxPriceType.None).GetBarChainStore(Store.Symbol, Store.M1, keepMinutes ? TimeInterval.Day : TimeInterval.Month))
+                    Assert.Equal(keepMinutes, minutes.Ids.Any());
+                if (!keepMinutes)
+                    return;
+                Assert.Equal(bars, exported.Bars["META M1"]);
 
                 // Within a range only the bars in it are imported and exported.
                 provider.UpdateHistoryBars("META", Store.M1, bars.Select(b => { b.Close += 1; return b; }), true);

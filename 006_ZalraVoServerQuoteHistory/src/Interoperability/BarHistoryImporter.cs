@@ -48,19 +48,19 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
         }
 
         /// <summary>
-        /// Chunk length for periodicities stored only during import: finer bars get longer chunks.
-        /// An interval missing from this table throws in GetPersister.
+        /// Chunk length for periodicities stored only during import: a month, the longest storage
+        /// level a chunk period accepts. An interval missing from this table throws in GetPersister.
         /// </summary>
         private static readonly IDictionary<TimeInterval, TimeInterval> defaultPeriodicityStorePeriods = new Dictionary<TimeInterval, TimeInterval>
         {
-            {TimeInterval.Day, TimeInterval.Week},
+            {TimeInterval.Day, TimeInterval.Month},
             {TimeInterval.Hour4, TimeInterval.Month},
-            {TimeInterval.Hour, TimeInterval.Months3},
-            {TimeInterval.Minutes30, TimeInterval.Months6},
-            {TimeInterval.Minutes15, TimeInterval.Year},
-            {TimeInterval.Minutes5, TimeInterval.Year},
-            {TimeInterval.Minute, TimeInterval.Year},
-            {TimeInterval.Tick, TimeInterval.Year}
+            {TimeInterval.Hour, TimeInterval.Month},
+            {TimeInterval.Minutes30, TimeInterval.Month},
+            {TimeInterval.Minutes15, TimeInterval.Month},
+            {TimeInterval.Minutes5, TimeInterval.Month},
+            {TimeInterval.Minute, TimeInterval.Month},
+            {TimeInterval.Tick, TimeInterval.Month}
         };
         private readonly IDictionary<Periodicity, TimeInterval> originalPeriodicities;
         private readonly ISet<Periodicity> importedPeriodicities;
