@@ -58,29 +58,7 @@ namespace SelveRel.OneClickTrading.NET
                     var l2 = new FdkLevel2(par);
                     return 0;
                 }
-                var oneClickTrader = new OneClickTrader(par);
-                var wpfHosterCtrl = new WpfBlackSkin.wpfHosterCtrl();
-                // The reconnect callback is handed over so the hosted control can re-establish the
-                // feed itself later.
-                var dm = wpfHosterCtrl.Attach(oneClickTrader, DataFeedBuilder.Reconnect);
-                dm.FdkVersion = DataFeedBuilder.Version;
-
-                var is_symbol_found = DataFeedBuilder.Reconnect(
-                        dm.MetaCompany.ToString(),
-                        dm.L2Required, dm.IsServerAllowed, dm.IsDemo, dm.ConnType, dm.SymbolPostfix, dm.SymbolPlusPostfix
-                    );
-                // Yellow marks a found symbol whose status is not yet known; a status already set
-                // is left as is.
-                if (is_symbol_found && dm.TrafficLightVal == TrafficLightEnum.Empty)
-                    dm.TrafficLightVal = TrafficLightEnum.Yellow;
-
-                oneClickTrader.SubscribeOnTick();
-                DataFeedBuilder.SubscribeOnSymbol(dm.L2Required, dm.SymbolPlusPostfix, dm.MarketDepth, 
-                    dm.IsDemo, dm.IsServerAllowed, dm.ConnType);
-                dm.IsChangeSubscriptionDepthAllowed = true;
-                // Started last, after the feed is subscribed; its result arrives later on a
-                // background thread.
-                VersionChecker.CheckVersion();
+                RunPanel(par);
             }
             catch (Exception)
             {
@@ -88,6 +66,37 @@ namespace SelveRel.OneClickTrading.NET
             }
 
             return 0;
+        }
+
+        /// <summary>
+        /// The panel branch of Run. It names WPF types, so it is a method of its own: a runtime
+        /// without WPF then fails only here and not in Run as a whole.
+        /// </summary>
+        private static void RunPanel(Parameters par)
+        {
+            var oneClickTrader = new OneClickTrader(par);
+            var wpfHosterCtrl = new WpfBlackSkin.wpfHosterCtrl();
+            // The reconnect callback is handed over so the hosted control can re-establish the
+            // feed itself later.
+            var dm = wpfHosterCtrl.Attach(oneClickTrader, DataFeedBuilder.Reconnect);
+            dm.FdkVersion = DataFeedBuilder.Version;
+
+            var is_symbol_found = DataFeedBuilder.Reconnect(
+                    dm.MetaCompany.ToString(),
+                    dm.L2Required, dm.IsServerAllowed, dm.IsDemo, dm.ConnType, dm.SymbolPostfix, dm.SymbolPlusPostfix
+                );
+            // Yellow marks a found symbol whose status is not yet known; a status already set
+            // is left as is.
+            if (is_symbol_found && dm.TrafficLightVal == TrafficLightEnum.Empty)
+                dm.TrafficLightVal = TrafficLightEnum.Yellow;
+
+            oneClickTrader.SubscribeOnTick();
+            DataFeedBuilder.SubscribeOnSymbol(dm.L2Required, dm.SymbolPlusPostfix, dm.MarketDepth, 
+                dm.IsDemo, dm.IsServerAllowed, dm.ConnType);
+            dm.IsChangeSubscriptionDepthAllowed = true;
+            // Started last, after the feed is subscribed; its result arrives later on a
+            // background thread.
+            VersionChecker.CheckVersion();
         }
 
     }
