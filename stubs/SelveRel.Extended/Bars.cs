@@ -39,8 +39,8 @@ namespace SelveRel.Extended
     }
 
     /// <summary>
-    /// A negative count gives that many bars back from the bar holding the time, newest first; a
-    /// positive count gives bars from it onward. Periods without quotes have no bar.
+    /// A negative count gives that many bars back from the bar holding the time, newest first.
+    /// Periods without quotes have no bar.
     /// </summary>
     public class Bars : IEnumerable<Bar>
     {
@@ -65,13 +65,8 @@ namespace SelveRel.Extended
         {
             long periodTicks = _period.Length.Ticks;
             long start = _time.Ticks / periodTicks;
-            var periods = _feed.History(_symbol).GroupBy(quote => quote.CreatingTime.Ticks / periodTicks);
-
-            var selected = _count < 0
-                ? periods.Where(bar => bar.Key <= start).OrderByDescending(bar => bar.Key).Take(-_count)
-                : periods.Where(bar => bar.Key >= start).OrderBy(bar => bar.Key).Take(_count);
-
-            return selected
+            return _feed.History(_symbol).GroupBy(quote => quote.CreatingTime.Ticks / periodTicks)
+                .Where(bar => bar.Key <= start).OrderByDescending(bar => bar.Key).Take(-_count)
                 .Select(bar => new Bar(_priceType == PriceType.Bid ? bar.Last().Bid : bar.Last().Ask))
                 .GetEnumerator();
         }

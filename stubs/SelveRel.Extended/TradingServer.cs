@@ -17,25 +17,21 @@ namespace SelveRel.Extended
         private readonly List<SymbolInfo> _symbols = new List<SymbolInfo>();
         private readonly Dictionary<DataFeed, Dictionary<string, int>> _subscriptions = new Dictionary<DataFeed, Dictionary<string, int>>();
         private readonly Dictionary<string, List<Quote>> _history = new Dictionary<string, List<Quote>>();
+        private readonly string _key;
 
         /// <summary>
         /// Feeds whose connection names this address and port log on here.
         /// </summary>
         public TradingServer(string address, int port)
         {
-            Address = address;
-            Port = port;
+            _key = Key(address, port);
             lock (Servers)
             {
-                if (Servers.ContainsKey(Key(address, port)))
+                if (Servers.ContainsKey(_key))
                     throw new InvalidOperationException(string.Format("{0}:{1} is already in use", address, port));
-                Servers.Add(Key(address, port), this);
+                Servers.Add(_key, this);
             }
         }
-
-        public string Address { get; private set; }
-
-        public int Port { get; private set; }
 
         public void AddSymbol(SymbolInfo symbol)
         {
@@ -47,10 +43,9 @@ namespace SelveRel.Extended
         }
 
         /// <summary>
-        /// Sends the book to every feed subscribed to the symbol, cut to the feed's depth. The time
-        /// is now unless given.
+        /// Sends the book to every feed subscribed to the symbol, cut to the feed's depth.
         /// </summary>
-        public void Publish(string symbol, QuoteEntry[] bids, QuoteEntry[] asks, DateTime? time = null)
+        public void Publish(string symbol, QuoteEntry[] bids, QuoteEntry[] asks)
         {
             lock (_sync)
             {
@@ -58,7 +53,7 @@ namespace SelveRel.Extended
                 if (!_history.TryGetValue(symbol, out history))
                     throw new ArgumentException("Unknown symbol " + symbol, "symbol");
 
-                var quote = new Quote(symbol, ToUtc(time ?? DateTime.UtcNow), bids, asks);
+                var quote = new Quote(symbol, DateTime.UtcNow, bids, asks);
                 history.Add(quote);
                 foreach (var subscription in _subscriptions)
                 {
@@ -76,7 +71,7 @@ namespace SelveRel.Extended
         {
             lock (Servers)
             {
-                Servers.Remove(Key(Address, Port));
+                Servers.Remove(_key);
             }
             DataFeed[] feeds;
             lock (_sync)

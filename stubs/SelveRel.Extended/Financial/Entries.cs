@@ -14,14 +14,11 @@ namespace SelveRel.Extended.Financial
     public enum AccountEntryStatus
     {
         /// <summary>
-        /// Not calculated yet, or the account names a symbol the calculator lacks or has no leverage.
+        /// Not calculated yet, or the account names a symbol the calculator lacks, has no leverage, or
+        /// lacks a price needed for a trade or a currency conversion.
         /// </summary>
         NotCalculated,
-        Ready,
-        /// <summary>
-        /// A price needed for a trade or a currency conversion is missing.
-        /// </summary>
-        OffQuotes
+        Ready
     }
 
     public class SymbolEntry
@@ -143,10 +140,7 @@ namespace SelveRel.Extended.Financial
 
                 PriceEntry price;
                 if (!_calculator.Prices.TryGet(trades.Key, out price))
-                {
-                    AssetsStatus = AccountEntryStatus.OffQuotes;
                     return;
-                }
 
                 var volume = new Dictionary<TradeRecordSide, double> { { TradeRecordSide.Buy, 0 }, { TradeRecordSide.Sell, 0 } };
                 var sideMargin = new Dictionary<TradeRecordSide, double> { { TradeRecordSide.Buy, 0 }, { TradeRecordSide.Sell, 0 } };
@@ -155,10 +149,7 @@ namespace SelveRel.Extended.Financial
                     double? tradeMargin = symbol.Margin(trade, price, Leverage, Currency);
                     double? tradeProfit = symbol.Profit(trade, price, Currency);
                     if (!tradeMargin.HasValue || !tradeProfit.HasValue)
-                    {
-                        AssetsStatus = AccountEntryStatus.OffQuotes;
                         return;
-                    }
                     volume[trade.Side] += trade.Volume;
                     sideMargin[trade.Side] += tradeMargin.Value;
                     profit += tradeProfit.Value;
@@ -185,15 +176,12 @@ namespace SelveRel.Extended.Financial
         /// </summary>
         public TradeEntry(AccountEntry account, TradeRecordType type, TradeRecordSide side, string symbol, double volume, double price)
         {
-            Account = account;
             Type = type;
             Side = side;
             Symbol = symbol;
             Volume = volume;
             Price = price;
         }
-
-        public AccountEntry Account { get; private set; }
 
         public TradeRecordType Type { get; private set; }
 

@@ -82,14 +82,11 @@ namespace SelveRel.Extended.Financial
 
     public class PriceEntry
     {
-        internal PriceEntry(string symbol, double bid, double ask)
+        internal PriceEntry(double bid, double ask)
         {
-            Symbol = symbol;
             Bid = bid;
             Ask = ask;
         }
-
-        public string Symbol { get; private set; }
 
         public double Bid { get; private set; }
 
@@ -105,7 +102,7 @@ namespace SelveRel.Extended.Financial
 
         public void Update(string symbol, double bid, double ask)
         {
-            _prices[symbol] = new PriceEntry(symbol, bid, ask);
+            _prices[symbol] = new PriceEntry(bid, ask);
         }
 
         public void Clear()
