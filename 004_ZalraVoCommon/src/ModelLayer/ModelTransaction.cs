@@ -17,7 +17,6 @@ namespace ZalraVo.Common.ModelLayer
 
         private readonly ModelTransaction outer;
         private readonly List<ITransactionResource> resources = new List<ITransactionResource>();
-        private bool isDisposed;
 
         public ModelTransaction()
         {
@@ -98,13 +97,9 @@ namespace ZalraVo.Common.ModelLayer
 
         public void Dispose()
         {
-            if (isDisposed)
-                return;
-
             if (State == ModelTransactionStates.Active)
                 Rollback();
 
-            isDisposed = true;
             if (current == this)
                 current = outer;
         }

@@ -23,21 +23,16 @@ namespace ZalraVo.Common.Threading
 
         private class LockRelease : IDisposable
         {
-            private Action exit;
+            private readonly Action exit;
 
             public LockRelease(Action exit)
             {
                 this.exit = exit;
             }
 
-            /// <summary>
-            /// A second Dispose releases nothing.
-            /// </summary>
             public void Dispose()
             {
-                var action = Interlocked.Exchange(ref exit, null);
-                if (action != null)
-                    action();
+                exit();
             }
         }
     }
