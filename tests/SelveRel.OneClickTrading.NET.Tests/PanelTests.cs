@@ -197,7 +197,6 @@ namespace SelveRel.OneClickTrading.NET.Tests
         [Fact]
         public void Margin_ForAnOrdersMessage_ComesFromTheCalculator()
         {
-            Console.WriteLine("DBG margin " + DateTime.Now.ToString("HH:mm:ss.fff"));
             using (var panel = new Panel(_stand))
             {
                 var dm = panel.Dm;

@@ -17,8 +17,6 @@ namespace SelveRel.OneClickTrading.NET.ChartModel
         {
             bool isNumber = decimal.TryParse((text ?? string.Empty).Trim().Replace(',', '.'), NumberStyles.AllowDecimalPoint,
                 CultureInfo.InvariantCulture, out value);
-            if (!isNumber)
-                value = 0;
 
             normalizedText = value.ToString(CultureInfo.InvariantCulture);
             return isNumber;

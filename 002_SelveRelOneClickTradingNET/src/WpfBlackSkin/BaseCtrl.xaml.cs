@@ -301,6 +301,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
 
         private void brdrClosePanel_MouseLeave(object sender, MouseEventArgs e)
         {
+            brdrClosePanel.Visibility = Visibility.Collapsed;
             if (_sbHideCP != null)
             {
                 if (_isSbHideCP_Completed == false)
@@ -321,6 +322,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
 
         private void imgCloseEtc_MouseEnter(object sender, MouseEventArgs e)
         {
+            brdrClosePanel.Visibility = Visibility.Visible;
             if (_sbShowCP != null)
                 _sbShowCP.Begin();
         }

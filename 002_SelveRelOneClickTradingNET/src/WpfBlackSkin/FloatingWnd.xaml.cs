@@ -27,9 +27,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
             new WindowInteropHelper(this).Owner = hostHandle;
             Content = ctrl;
 
-            // Init runs on every undock; the handler is attached once.
-            if (_dm != null)
-                _dm.TransparencyChanged -= DmOnTransparencyChanged;
+            // Init runs on every undock, after RemoveControl has let go of the last model.
             _dm = dm;
             _dm.TransparencyChanged += DmOnTransparencyChanged;
             DmOnTransparencyChanged(_dm.Transparency);

@@ -5,8 +5,8 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin.ViewModel
 {
     /// <summary>
     /// View model for one connection profile of the settings dialog. The profile's Connection is a
-    /// field, which WPF cannot bind through, so its values are exposed here. Every read and write
-    /// goes to the profile's current Connection, which Default and Update connection may replace.
+    /// field, which WPF cannot bind through, so it is exposed here as a property; Default and
+    /// Update connection may replace it.
     /// </summary>
     class PluginConnectionSettingsViewModel : ViewModelBase
     {
@@ -20,28 +20,12 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin.ViewModel
             formVM.NeedsToUpdateAll += () => OnPropertyChanged(String.Empty);
         }
 
-        public string Address
+        /// <summary>
+        /// The profile's current connection, bound through by path.
+        /// </summary>
+        public ClientFixConnectionStringBuilder Connection
         {
-            get { return _cnx.Connection.TradingPlatformAddress; }
-            set { _cnx.Connection.TradingPlatformAddress = value; }
-        }
-
-        public int Port
-        {
-            get { return _cnx.Connection.TradingPlatformPort; }
-            set { _cnx.Connection.TradingPlatformPort = value; }
-        }
-
-        public string Username
-        {
-            get { return _cnx.Connection.Username; }
-            set { _cnx.Connection.Username = value; }
-        }
-
-        public string Password
-        {
-            get { return _cnx.Connection.Password; }
-            set { _cnx.Connection.Password = value; }
+            get { return _cnx.Connection; }
         }
 
         public string SymbolPostfix
@@ -59,42 +43,6 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin.ViewModel
         public int MaxMarketDepth
         {
             get { return _cnx.MaxMarketDepth; }
-        }
-
-        public string FixVersion
-        {
-            get { return _cnx.Connection.FixVersion; }
-            set { _cnx.Connection.FixVersion = value; }
-        }
-
-        public string TargetCompId
-        {
-            get { return _cnx.Connection.TargetCompId; }
-            set { _cnx.Connection.TargetCompId = value; }
-        }
-
-        public bool SecureConnection
-        {
-            get { return _cnx.Connection.SecureConnection; }
-            set { _cnx.Connection.SecureConnection = value; }
-        }
-
-        public bool DecodeLogFixMessages
-        {
-            get { return _cnx.Connection.DecodeLogFixMessages; }
-            set { _cnx.Connection.DecodeLogFixMessages = value; }
-        }
-
-        public string ProtocolVersion
-        {
-            get { return _cnx.Connection.ProtocolVersion; }
-            set { _cnx.Connection.ProtocolVersion = value; }
-        }
-
-        public string ExcludeMessagesFromLogs
-        {
-            get { return _cnx.Connection.ExcludeMessagesFromLogs; }
-            set { _cnx.Connection.ExcludeMessagesFromLogs = value; }
         }
     }
 }
