@@ -24,7 +24,7 @@ namespace ZalraVo.Server.QuoteHistory.Serialization
 
 		public string Serialize(TickValue item)
 		{
-			return FormatId(item.Id) + Separator + FormatLevel(item.BestBid) + Separator + FormatLevel(item.BestAsk);
+			return item.Id.ToString() + Separator + FormatLevel(item.BestBid) + Separator + FormatLevel(item.BestAsk);
 		}
 
 		public TickValue Deserialize(string line)
@@ -33,12 +33,6 @@ namespace ZalraVo.Server.QuoteHistory.Serialization
 			if (fields.Length != 5)
 				throw new FormatException("Unexpected tick line: " + line);
 			return new TickValue(FeedTickId.Parse(fields[0]), new[] { ParseLevel(FxPriceType.Bid, fields, 1), ParseLevel(FxPriceType.Ask, fields, 3) });
-		}
-
-		internal static string FormatId(FeedTickId id)
-		{
-			var time = id.Time.ToString(FeedTickId.DateTimeFormat, Invariant);
-			return id.Index == 0 ? time : time + "-" + id.Index.ToString(Invariant);
 		}
 
 		internal static string FormatLevel(FeedLevel2Record record)

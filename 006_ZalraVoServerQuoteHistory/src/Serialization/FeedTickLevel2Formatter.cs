@@ -25,7 +25,7 @@ namespace ZalraVo.Server.QuoteHistory.Serialization
 		{
 			var records = item.Level2.ToArray();
 			var bidCount = records.Count(record => record.Type == FxPriceType.Bid);
-			var line = new StringBuilder(FeedTickFormatter.FormatId(item.Id));
+			var line = new StringBuilder(item.Id.ToString());
 			line.Append(Separator).Append(bidCount.ToString(CultureInfo.InvariantCulture));
 			foreach (var record in records)
 				line.Append(Separator).Append(FeedTickFormatter.FormatLevel(record));
