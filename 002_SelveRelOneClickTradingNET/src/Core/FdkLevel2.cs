@@ -135,11 +135,14 @@ namespace SelveRel.OneClickTrading.NET.Core
 				// Ticks are pushed only for symbols the terminal subscribed to. The reply uses the
 				// name stored at subscription, which has no postfix, while the key carries
 				// SymbolPostfix (for example "EURUSD" plus ".m" gives the key "EURUSD.m").
-				if (_symbolDepthDictionary.ContainsKey(metaCompanySymbol))
+				lock (m_synchronizer)
 				{
-					Level2Storage storage = new Level2Storage();
-					storage.Init(e);
-					m_oneClickTrader.PushLevel2(m_handle, _symbolDepthDictionary[metaCompanySymbol].MetaSymbolName, storage);
+					if (_symbolDepthDictionary.ContainsKey(metaCompanySymbol))
+					{
+						Level2Storage storage = new Level2Storage();
+						storage.Init(e);
+						m_oneClickTrader.PushLevel2(m_handle, _symbolDepthDictionary[metaCompanySymbol].MetaSymbolName, storage);
+					}
 				}
 			}
 		}
@@ -178,6 +181,8 @@ namespace SelveRel.OneClickTrading.NET.Core
 				if (!String.IsNullOrEmpty(info.Symbol))
 				{
 					string metaCompanySymbol = info.Symbol + SymbolPostfix;
+					lock (m_synchronizer)
+					{
 					if (_symbolDepthDictionary.ContainsKey(metaCompanySymbol))
 					{
 						// The old stored depth is passed before the new one overwrites it, so the
@@ -189,6 +194,7 @@ namespace SelveRel.OneClickTrading.NET.Core
 					{
 						_symbolDepthDictionary.Add(metaCompanySymbol, new SymbolProperties(info.Symbol, info.Depth));
 						DataFeedBuilder.SubscribeOnSymbol(true, metaCompanySymbol, info.Depth, IsDemo, IsServerAllowed, ConnType);
+					}
 					}
 				}
 			}
@@ -203,12 +209,15 @@ namespace SelveRel.OneClickTrading.NET.Core
 				if (!String.IsNullOrEmpty(info.Symbol))
 				{
 					string metaCompanySymbol = info.Symbol + SymbolPostfix;
+					lock (m_synchronizer)
+					{
 					if (_symbolDepthDictionary.ContainsKey(metaCompanySymbol))
 					{
 						// The recorded depth is read before the entry is removed. Symbols that
 						// were never subscribed are ignored.
 						DataFeedBuilder.UnSubscribeOnSymbol(true, metaCompanySymbol, _symbolDepthDictionary[metaCompanySymbol].Depth, IsDemo, ConnType);
 						_symbolDepthDictionary.Remove(metaCompanySymbol);
+					}
 					}
 				}
 			}
