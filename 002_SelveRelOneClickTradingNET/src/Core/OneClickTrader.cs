@@ -84,7 +84,11 @@ namespace SelveRel.OneClickTrading.NET.Core
 
         internal void Start()
         {
-            m_thread.Start();
+            lock (m_synchronizer)
+            {
+                if ((m_thread.ThreadState & ThreadState.Unstarted) != 0)
+                    m_thread.Start();
+            }
         }
 
         private void OnTick(object sender, TickEventArgs e)
