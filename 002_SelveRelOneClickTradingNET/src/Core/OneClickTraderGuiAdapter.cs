@@ -93,6 +93,9 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             lock (m_synchronizer)
             {
+                if (!CanDispatch())
+                    return;
+
                 // A null slot means no delegate is queued yet, so queue one; otherwise the pending
                 // delegate will pick up the args stored below. Setting the slot after the check is
                 // safe because both happen under the lock.
@@ -107,6 +110,9 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             lock (m_synchronizer)
             {
+                if (!CanDispatch())
+                    return;
+
                 if (m_swapRateInfo == null)
                     BeginInvoke(RaiseSwapCurrencyRateCalculated);
 
@@ -136,6 +142,9 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             lock (m_synchronizer)
             {
+                if (!CanDispatch())
+                    return;
+
                 if (m_metaAdviserIsStarted == null)
                     BeginInvoke(RaiseMetaAdviserIsStarted);
 
@@ -147,6 +156,9 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             lock (m_synchronizer)
             {
+                if (!CanDispatch())
+                    return;
+
                 if (m_metaSymbolInfo == null)
                     BeginInvoke(RaiseMetaSymolInfo);
 
@@ -158,6 +170,9 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             lock (m_synchronizer)
             {
+                if (!CanDispatch())
+                    return;
+
                 // Ticks are coalesced: if three ticks arrive before the interface thread runs,
                 // only the third is raised and one delegate is queued.
                 if (m_tick == null)
@@ -197,6 +212,9 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             lock (m_synchronizer)
             {
+                if (!CanDispatch())
+                    return;
+
                 if (m_newVersionInfo == null)
                     BeginInvoke(RaiseNewVersionInfo);
 
@@ -205,12 +223,16 @@ namespace SelveRel.OneClickTrading.NET.Core
         }
 
         // Dispatcher
+        private bool CanDispatch()
+        {
+            return m_dispatcher != null && m_dispatcher.IsHandleCreated;
+        }
+
         private void BeginInvoke(Action handler)
         {
             // Without a created window handle the control cannot marshal calls, so the event is
-            // dropped. The coalescing slot then stays filled, and later events of that kind are
-            // not queued until it is cleared.
-            if (m_dispatcher != null && m_dispatcher.IsHandleCreated)
+            // dropped. The coalescing handlers check this first and leave their slot empty.
+            if (CanDispatch())
                 m_dispatcher.BeginInvoke(handler);
         }
 
