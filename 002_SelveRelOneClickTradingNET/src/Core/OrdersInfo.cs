@@ -125,9 +125,13 @@ namespace SelveRel.OneClickTrading.NET.Core
             TimeSpan metaShift = timeNow - serverTimeDt;
 
             long frame30MinInTicks = TimeSpan.FromMinutes(30).Ticks;
-            // The remainder keeps the sign of the gap, so a negative gap is truncated toward zero
+            // The remainder is kept non-negative, so the gap is floored to a half-hour step
             // before the rounding step.
             long metaShiftTicksFrom30min = metaShift.Ticks % frame30MinInTicks;
+            if (metaShiftTicksFrom30min < 0)
+            {
+                metaShiftTicksFrom30min += frame30MinInTicks;
+            }
 
             metaShift = new TimeSpan(metaShift.Ticks - metaShiftTicksFrom30min);
             // Rounds to the nearest half hour. A gap of 2 h 14 min becomes 2 h, and 2 h 16 min
