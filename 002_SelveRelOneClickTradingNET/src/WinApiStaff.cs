@@ -14,8 +14,13 @@ namespace SelveRel.OneClickTrading.NET
         public const Int64 WS_CLIPCHILDREN = 0x02000000L;
         public const Int64 WS_POPUP = 0x80000000L;
 
-        [DllImport("user32.dll")]
-        public static extern Int32 SetWindowLong(IntPtr hWnd, Int32 nIndex, Int64 dwNewLong);
+        [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
+        private static extern Int32 SetWindowLong32(IntPtr hWnd, Int32 nIndex, Int32 dwNewLong);
+
+        public static Int32 SetWindowLong(IntPtr hWnd, Int32 nIndex, Int64 dwNewLong)
+        {
+            return SetWindowLong32(hWnd, nIndex, unchecked((Int32)dwNewLong));
+        }
 
         [DllImport("user32.dll")]
         public static extern Int32 GetWindowLong(IntPtr hWnd, Int32 nIndex);
