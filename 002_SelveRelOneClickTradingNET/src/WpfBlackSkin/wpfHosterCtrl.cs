@@ -250,7 +250,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
 
             // WS_VISIBLE = 0x10000000, WS_CLIPCHILDREN = 0x02000000
             WinApiStaff.SetWindowLong(child, WinApiStaff.GWL_STYLE, WinApiStaff.WS_CHILD | 0x10000000L | 0x02000000L);
-            WinApiStaff.SetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE, WinApiStaff.GetWindowLong(child, WinApiStaff.GWL_STYLE) | 0x02000000L);
+            WinApiStaff.SetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE, WinApiStaff.GetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE) | 0x02000000L);
 
             WinApiStaff.SetParent(child, _hostHandle);
 
@@ -620,6 +620,10 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                _timer.Dispose();
             }
             base.Dispose(disposing);
         }
