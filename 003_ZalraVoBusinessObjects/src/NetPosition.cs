@@ -20,7 +20,7 @@ namespace ZalraVo.BusinessObjects
         }
 
         /// <summary>
-        /// Copies Symbol, Side, Amount and AveragePrice from origin. Extension data is not copied.
+        /// Copies Symbol, Side, Amount, AveragePrice and Swap from origin. Extension data is not copied.
         /// A null origin throws NullReferenceException.
         /// </summary>
         public NetPosition(NetPosition origin)
@@ -29,6 +29,7 @@ namespace ZalraVo.BusinessObjects
             Side = origin.Side;
             Amount = origin.Amount;
             AveragePrice = origin.AveragePrice;
+            Swap = origin.Swap;
         }
 
         #endregion
