@@ -58,13 +58,9 @@ namespace ZalraVo.BusinessObjects
             _orderCopy = newOrder;
 
             // With no previous order there is nothing to compare against, so the method returns
-            // before touching CalculationError.
+            // before raising any change event.
             if (old == null)
                 return;
-
-            // Every later update resets the error to a missing-rate message, so IsCalculated turns
-            // false until something assigns an empty error again.
-            CalculationError = "No rate for " + _orderCopy.Symbol;
 
             // Nullable decimals compare by value here, so null to null raises nothing, while null
             // to a value or a value to null raises an event.

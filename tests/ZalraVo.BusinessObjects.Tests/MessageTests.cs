@@ -149,8 +149,8 @@ namespace ZalraVo.BusinessObjects.Tests
             next.Magic = 9;
             model.Update(next);
 
-            Assert.Equal(new[] { "CalculationError", "IsCalculated", "Price", "Status" }, raised);
-            Assert.Equal("No rate for EURUSD", model.CalculationError);
+            Assert.Equal(new[] { "Price", "Status" }, raised);
+            Assert.True(model.IsCalculated);
             Assert.Equal(1.2m, order.Price);
             ((IOrderModel)model).Profit = 5m;
             Assert.Equal(5m, model.Properties.Profit);
