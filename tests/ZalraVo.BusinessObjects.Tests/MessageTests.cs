@@ -57,6 +57,14 @@ namespace ZalraVo.BusinessObjects.Tests
         }
 
         [Fact]
+        public void JournalRequestTextLeavesOutAnUnsetSeverityFilter()
+        {
+            var request = new JournalRequest { Account = 5 };
+
+            Assert.Equal("JournalRequest Account=5, Streaming.Direction=Forward", request.ToString());
+        }
+
+        [Fact]
         public void TradeHistorySubscriptionMatchesByMode()
         {
             var filled = new TradeReport { TrType = TradeTransTypes.OrderFilled };

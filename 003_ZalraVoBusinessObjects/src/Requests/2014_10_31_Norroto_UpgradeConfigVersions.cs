@@ -272,9 +272,9 @@ namespace ZalraVo.BusinessObjects.Requests
         protected override ZalraVo.Common.BriefToStringBuilder ToStringInternal()
         {
             var b = base.ToStringInternal();
-            // SeverityFilter is dereferenced without a null check here, so a request logged with
-            // this filter unset throws.
-            b.Append("SeverityFilter", SeverityFilter.Select(s => s.ToString()));
+            // SeverityFilter is optional, so it is only appended when set.
+            if (SeverityFilter != null)
+                b.Append("SeverityFilter", SeverityFilter.Select(s => s.ToString()));
             return b;
         }
     }
