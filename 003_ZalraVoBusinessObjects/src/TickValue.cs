@@ -10,8 +10,10 @@ namespace ZalraVo.BusinessObjects
     /// Immutable tick: an id plus a Level2Collection that always holds at least one bid and one ask
     /// when built from records.
     /// </summary>
+    [DataContract]
     public struct TickValue : IEquatable<TickValue>, ITimeStamped
     {
+        [DataMember]
         private readonly FeedTickId id;
         private Level2Collection level2;
 

@@ -120,6 +120,16 @@ namespace ZalraVo.BusinessObjects.Tests
             Assert.Equal(copy.Time, copy.LastProcessedTime);
         }
 
+        [Fact]
+        public void TickValueSurvivesDataContractRoundTrip()
+        {
+            var value = Make.Tick().GetValue(true);
+
+            var copy = Make.RoundTrip(value);
+
+            Assert.Equal(value, copy);
+        }
+
         [Theory]
         [InlineData(Bid, "ask")]
         [InlineData(Ask, "bid")]
