@@ -61,6 +61,17 @@ namespace ZalraVo.Common.Tests
             Assert.Equal("bcd", items[(object)3]);
             Assert.Throws<ArgumentNullException>(() => new KeyedCollection<string>(null));
         }
+
+        [Fact]
+        public void PairsWithANullMemberServeAsKeys()
+        {
+            var counts = new Dictionary<ValuePair<string, string>, int> { { new ValuePair<string, string>("EURUSD", null), 1 } };
+            var seen = new HashSet<ValuePair<string, string>> { new ValuePair<string, string>(null, "EURUSD") };
+
+            Assert.Equal(1, counts[new ValuePair<string, string>("EURUSD", null)]);
+            Assert.Contains(new ValuePair<string, string>(null, "EURUSD"), seen);
+            Assert.DoesNotContain(new ValuePair<string, string>("EURUSD", null), seen);
+        }
     }
 
     public class ExtensionTests

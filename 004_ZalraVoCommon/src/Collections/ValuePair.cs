@@ -46,7 +46,7 @@ namespace ZalraVo.Common.Collections
             unchecked
             {
                 // unchecked lets the multiply wrap instead of throwing on overflow.
-                return (first.GetHashCode() * 397) ^ second.GetHashCode();
+                return ((first == null ? 0 : first.GetHashCode()) * 397) ^ (second == null ? 0 : second.GetHashCode());
             }
         }
 
