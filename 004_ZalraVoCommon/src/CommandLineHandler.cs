@@ -226,6 +226,10 @@ namespace ZalraVo.Common
                 if (plainArgs.Count < minPlainParams)
                     throw new CommandLineException("Invalid number of arguments.");
             }
+            foreach (var entry in metadata.Where(m => m.Value.Required && !attributes.ContainsKey(m.Key)))
+            {
+                throw new CommandLineException("Missing required attribute: " + attrPrefix + entry.Key);
+            }
         }
 
         private void ParserAttributeArgument(string arg)

@@ -25,7 +25,7 @@ namespace ZalraVo.Common.Tests
                 if (extra != null) extra(this);
             }
 
-            public void Register<T>(string name) { RegisterAttribute<T>(name); }
+            public void Register<T>(string name, params AttributeOptions[] options) { RegisterAttribute<T>(name, options); }
             public bool Switch(string name) { return GetSwitchValue(name); }
             public T Value<T>(string name) { return GetAttributeValue<T>(name); }
             public T[] All<T>(string name) { return GetAllValues<T>(name); }
@@ -63,6 +63,16 @@ namespace ZalraVo.Common.Tests
         {
             var ex = Assert.Throws<CommandLineException>(() => new Handler(args, 1, 2));
             Assert.Equal(message, ex.Message);
+        }
+
+        [Fact]
+        public void RejectsAMissingRequiredAttribute()
+        {
+            Action<Handler> register = x => x.Register<string>("key", AttributeOptions.Required);
+
+            var ex = Assert.Throws<CommandLineException>(() => Parse(register, "/v"));
+            Assert.Equal("Missing required attribute: /key", ex.Message);
+            Assert.Equal("k", Parse(register, "/key:k").Value<string>("key"));
         }
 
         [Fact]
