@@ -84,6 +84,19 @@ namespace ZalraVo.Common.Tests
             Assert.True(closing.Wait(Wait.Long));
             Assert.Equal(1, c.Disconnects);
         }
+
+        [Fact]
+        public void CloseReturnsWhenAStateChangedHandlerThrows()
+        {
+            var c = new Connection();
+            c.Open();
+            Assert.True(Wait.Until(() => c.IsConnected));
+            c.StateChanged += (s, state) => { throw new InvalidOperationException("handler"); };
+
+            var closing = Task.Run(() => c.Close());
+            Assert.True(closing.Wait(Wait.Long));
+            Assert.Equal(ConnectionState.Disconnected, c.State);
+        }
     }
 
     public class WcfSmartConnectionTests

@@ -282,13 +282,18 @@ namespace ZalraVo.Common.Communication
                 {
                     var oldState = State;
                     State = newState;
-                    OnPropertyChanged("State");
-                    OnPropertyChanged("IsConnected");
-                    OnStateChanged(oldState, newState);
-
-                    // Only the stable states wake waiters. Connecting and Disconnecting do not.
-                    if (newState == ConnectionState.Connected || newState == ConnectionState.Disconnected)
-                        Monitor.PulseAll(_lockState);
+                    try
+                    {
+                        OnPropertyChanged("State");
+                        OnPropertyChanged("IsConnected");
+                        OnStateChanged(oldState, newState);
+                    }
+                    finally
+                    {
+                        // Only the stable states wake waiters. Connecting and Disconnecting do not.
+                        if (newState == ConnectionState.Connected || newState == ConnectionState.Disconnected)
+                            Monitor.PulseAll(_lockState);
+                    }
                 }
             }
             catch (Exception ex)
