@@ -28,7 +28,10 @@ namespace ZalraVo.Common.Threading
             }
             // Entered outside the map lock so waiting on one key never blocks other keys.
             Monitor.Enter(value);
-            value.WaitCount--;
+            lock (locks)
+            {
+                value.WaitCount--;
+            }
             return new Lock(locks, key, value);
         }
 
