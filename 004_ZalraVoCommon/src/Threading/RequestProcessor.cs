@@ -28,7 +28,29 @@ namespace ZalraVo.Common.Threading
 
         public RequestProcessor(int threads, ThreadPriority priority)
         {
+            requestQueue = new DefaultRequestStream();
             InitThreads(threads, priority);
+        }
+
+        private class DefaultRequestStream : IRequestSteram<T>
+        {
+            private readonly BlockingCollection<T> items = new BlockingCollection<T>();
+
+            public void Close(bool completeAllRequests)
+            {
+                items.CompleteAdding();
+                if (!completeAllRequests)
+                {
+                    T dropped;
+                    while (items.TryTake(out dropped)) { }
+                }
+            }
+
+            public T Next(int timeout)
+            {
+                T item;
+                return items.TryTake(out item, timeout) ? item : default(T);
+            }
         }
 
         private void InitThreads(int threads, ThreadPriority priority)
