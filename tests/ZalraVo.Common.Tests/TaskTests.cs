@@ -65,6 +65,26 @@ namespace ZalraVo.Common.Tests
             Assert.Throws<TimeoutException>(() => p.Close(50));
             Assert.Empty(p.Done);
         }
+
+        class Failing : Recorder
+        {
+            protected override void ExecuteTask(int task)
+            {
+                if (task < 0) throw new InvalidOperationException("task");
+                base.ExecuteTask(task);
+            }
+        }
+
+        [Fact]
+        public void AnInvalidOperationInATaskDoesNotStopTheWorker()
+        {
+            var p = new Failing();
+            p.Enqueue(-1);
+            p.Enqueue(2);
+            p.Close(Wait.Long);
+
+            Assert.Equal(new[] { 2 }, p.Done);
+        }
     }
 
     public class TaskSchedulerTests

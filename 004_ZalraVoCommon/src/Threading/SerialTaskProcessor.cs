@@ -53,7 +53,8 @@ namespace ZalraVo.Common.Threading
                     // Take throws InvalidOperationException once adding is complete and the queue
                     // is empty, which ends the loop.
                     T task = queue.Take();
-                    ExecuteTask(task);
+                    try { ExecuteTask(task); }
+                    catch (InvalidOperationException) { }
                 }
             }
             catch (InvalidOperationException)
