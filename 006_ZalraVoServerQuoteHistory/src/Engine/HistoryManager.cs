@@ -148,7 +148,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             logger.Info(() => "History sync started.");
             // Symbols are ordered by name so the sequential path syncs in a stable order.
             var histories = symbolToHistory.Values.OrderBy(x => x.Symbol).ToArray();
-            if (concurrentSymbolSync)
+            if (!concurrentSymbolSync)
             {
                 foreach (SymbolHistory history in histories)
                 {
