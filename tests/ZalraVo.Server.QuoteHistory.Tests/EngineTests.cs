@@ -107,6 +107,20 @@ namespace ZalraVo.Server.QuoteHistory.Tests
         }
 
         [Fact]
+        public void ManagersFedTheSameTicksOverSeveralUnflushedDaysAreSynchronized()
+        {
+            using (var store = new Store())
+            using (var other = new Store())
+            {
+                var ticks = Store.Ticks(50, 3600, Store.Start.Date);
+                var source = Store.Append(store.Open(false), ticks);
+                var manager = Store.Append(other.Open(false), ticks);
+
+                Assert.True(manager.TicksAreSynchronized(source, Store.Symbol, false, Store.Start, Store.End, true));
+            }
+        }
+
+        [Fact]
         public void HandsOutChunkFilesAndMetaFiles()
         {
             using (var store = new Store())

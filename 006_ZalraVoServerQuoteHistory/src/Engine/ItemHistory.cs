@@ -608,6 +608,12 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 							flushQueue.Remove(state.FlushQueue[i].Id);
 				});
 			}
+			else
+			{
+				using (this.appendLock.GetWriteLock())
+					for (var i = state.FlushQueue.Count - 1; i >= 0; i--)
+						flushQueue.Remove(state.FlushQueue[i].Id);
+			}
 		}
 
 		private void SynchronizeRange(IEnumerable<SyncPeriodDescriptor> rangeDescriptors, ChunkPeriod? lastThisPeriod, ChunkPeriod? lastSyncPeriod, IHistorySource syncSource, HistorySyncProgressCallback callback)
@@ -750,7 +756,10 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 			}
 
 			if (beginId >= endId)
+			{
+				chunkList.Reverse();
 				return chunkList;
+			}
 			
 			var savedChunks = ((IFileChunkMetadata)this.fileChunkStore).GetMetadata();
 			IList<ChunkId> savedKeys = savedChunks.Keys;
