@@ -76,8 +76,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                 {
                     var originalPeriodicity = this.originalPeriodicities[periodicity];
 
-                    // The sequence is returned while the store is disposed on return, so it must
-                    // not depend on the store staying open when enumerated later.
+                    // The bars are read into a list before the store is disposed on return.
                     using (var barsStore = barsStoreFactory.GetBarChainStore(symbol, periodicity, originalPeriodicity))
                     {
                         return barsStore.Enumerate(
@@ -85,7 +84,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                             true,
                             fromInclusive,
                             barTime => barTime <= toInclusive
-                        );
+                        ).ToList();
                     }
                 };
             }
@@ -95,7 +94,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                 {
                     using (var barsStore = barsStoreFactory.GetBarChainStore(symbol, periodicity, this.originalPeriodicities[periodicity]))
                     {
-                        return barsStore.Enumerate(periodicity, true);
+                        return barsStore.Enumerate(periodicity, true).ToList();
                     }
                 };
             }
