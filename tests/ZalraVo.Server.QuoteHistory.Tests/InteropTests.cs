@@ -121,6 +121,34 @@ namespace ZalraVo.Server.QuoteHistory.Tests
         }
 
         [Fact]
+        public void BulkRebuildsTheBarsOfTheGivenPriceType()
+        {
+            using (var store = new Store())
+            {
+                var ticks = Store.Ticks(600, 300);
+                var writer = new BulkHistoryWriter(store.History, store.Periodicities, Store.Monitoring);
+                writer.ImportTicks(ticks, true, true);
+                writer.RebuildBarsFromTicks(Store.Symbol, true, ticks[0].Time, ticks.Last().Time, new[] { Store.H1 }, FxPriceType.Ask);
+
+                Assert.Equal(Store.Bars(ticks, Store.H1, FxPriceType.Ask), store.Open().QueryBarHistory(Store.End, 1000, Store.Symbol, "H1", FxPriceType.Ask).Items);
+            }
+        }
+
+        [Fact]
+        public void BulkRebuildFromInsideABarKeepsThatBarWhole()
+        {
+            using (var store = new Store())
+            {
+                var ticks = Store.Ticks(600, 300);
+                var writer = new BulkHistoryWriter(store.History, store.Periodicities, Store.Monitoring);
+                writer.ImportTicksAndRebuild(ticks, true, true);
+                writer.RebuildBarsFromTicks(Store.Symbol, true, Store.Start.AddMinutes(30), ticks.Last().Time);
+
+                store.AssertServes(store.Open(), ticks, true);
+            }
+        }
+
+        [Fact]
         public void BulkImportsBarsOverwritingOnlyWhenAskedAndRebuildsFromThem()
         {
             using (var store = new Store())
@@ -156,6 +184,22 @@ namespace ZalraVo.Server.QuoteHistory.Tests
                 var kept = ticks.Where(t => t.Time < from || t.Time > to).ToArray();
                 Assert.Equal(kept.Select(t => t.GetValue(false)), manager.QueryTickHistory(Store.End, 1000, Store.Symbol, false).Items);
                 Assert.Equal(Store.Bars(ticks, Store.H1, FxPriceType.Bid).Where(b => b.Time < from || b.Time > to), manager.QueryBarHistory(Store.End, 1000, Store.Symbol, "H1", FxPriceType.Bid).Items);
+            }
+        }
+
+        [Fact]
+        public void BulkRebuildAfterRemovingADayOfTicksDropsItsBars()
+        {
+            using (var store = new Store())
+            {
+                var ticks = Store.Ticks(600, 300);
+                var writer = new BulkHistoryWriter(store.History, store.Periodicities, Store.Monitoring);
+                writer.ImportTicksAndRebuild(ticks, false, true);
+                DateTime from = Store.Start.Date.AddDays(1), to = from.AddDays(1).AddTicks(-1);
+                writer.RemoveTicks(Store.Symbol, false, from, to);
+                writer.RebuildBarsFromTicks(Store.Symbol, false, from, to);
+
+                store.AssertServes(store.Open(false), ticks.Where(t => t.Time < from || t.Time > to).ToArray(), false);
             }
         }
 

@@ -149,7 +149,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
 
         public void RebuildBarsFromTicks(string symbol, bool level2, DateTime from, DateTime to, IEnumerable<Periodicity> periodicities, FxPriceType priceType, ITransaction transaction = null)
         {
-            RebuildBars(symbol, level2, from, to, periodicities, priceType, transaction);
+            RebuildBars(symbol, level2, from, to, periodicities, priceType == FxPriceType.Bid ? FxPriceType.Ask : FxPriceType.Bid, transaction);
         }
 
         public void RebuildBarsFromBars(string symbol, FxPriceType priceType, DateTime from, DateTime to, Periodicity rootPeriodicity, ITransaction transaction = null)
@@ -475,7 +475,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
 
                         //source undeduced bars and than merged with imported bars. Deduce again
                         var barsBase = parentSource
-                            .SkipWhile(bar => bar.Time < from)
+                            .SkipWhile(bar => bar.Time < periodicity.GetPeriodStartTime(from))
                             .TakeWhile(bar => bar.Time <= to)
                             .Deduce(periodicity);
                         var barsToBeStored = barsBase
@@ -491,9 +491,17 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                             .SelectMany(buffer =>
                             {
                                 var period = buffer.Key;
-                                // Null marks a period to empty; merging with no items with
-                                // overwrite on leaves only the old bars outside... merged by time,
-                                // so the chunk is rewritten from the result.
+                                // Null marks a period to empty; its stored bars inside the rebuilt
+                                // range are dropped and the rest are written back.
+                                if (buffer.Value == null)
+                                {
+                                    var keptBars = chainStore.Enumerate(periodicity, true, period.StartsAt, time => time < period.EndsAt, transaction)
+                                        .Where(bar => bar.Time < periodicity.GetPeriodStartTime(from) || bar.Time > to)
+                                        .ToArray();
+                                    DeleteChunks(chainStore.ChunkStore, idsToRead.Where(chunkId => chunkId.Period == period).ToArray(), transaction);
+                                    WriteChunks(chainStore, period, keptBars, transaction);
+                                    return keptBars;
+                                }
                                 var bars = buffer.Value ?? Enumerable.Empty<HistoryBar>();
                                 return ImportPeriod(period, periodicity, true, bars, chainStore, EqualityComparer<HistoryBar>.Default, transaction);
                             });
@@ -507,6 +515,9 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
             {
                 foreach (var child in children)
                     subscriptions.Add(RebuildRecursive(publishedSource, symbol, priceType, child, from, to, tree, transaction));
+
+                // Errors of this level are rethrown to the caller.
+                subscriptions.Add(publishedSource.Subscribe(_ => { }));
 
                 // Connect after children subscribe, so they see every bar of this level.
                 subscriptions.Add(publishedSource.Connect());
