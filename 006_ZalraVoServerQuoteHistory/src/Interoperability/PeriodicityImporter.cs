@@ -128,12 +128,12 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
             var importDelta = bars.Where(barWrapper => barWrapper.Persistent).Select(wrapper => wrapper.Bar);
                 
             // Overwriting bars are merged over the stored ones first; non-persistent bars are
-            // merged afterwards, so with the flag set to true they also replace matching times.
+            // merged afterwards, with the flag set to false, so they only fill times not yet present.
             var persistent = persisted.MergeByKeyOrder(importDelta, true, x => x.Time);
 
             var barDelta = bars.Where(barWrapper => !barWrapper.Persistent).Select(wrapper => wrapper.Bar);
 
-            var merged = persistent.MergeByKeyOrder(barDelta, true, x => x.Time).ToArray();
+            var merged = persistent.MergeByKeyOrder(barDelta, false, x => x.Time).ToArray();
 
             // An unchanged chunk is neither rewritten nor republished.
             if (merged.SequenceEqual(persisted))
