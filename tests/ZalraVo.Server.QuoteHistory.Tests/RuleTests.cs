@@ -9,6 +9,7 @@ using ZalraVo.Common;
 using ZalraVo.Common.Business;
 using ZalraVo.Common.Time;
 using ZalraVo.Server.QuoteHistory.Engine;
+using ZalraVo.Server.QuoteHistory.Interoperability;
 using ZalraVo.Server.QuoteHistory.Serialization;
 using ZalraVo.Server.QuoteHistory.Store;
 using ZalraVo.Server.QuoteHistory.Store.SQLite;
@@ -128,6 +129,20 @@ namespace ZalraVo.Server.QuoteHistory.Tests
             Assert.False(period.Contains(period.EndsAt));
             Assert.Throws<ArgumentOutOfRangeException>(() => ChunkPeriod.Create(Store.Start, TimeInterval.Week));
             Assert.Throws<ArgumentException>(() => new ChunkPeriod(Store.Start, TimeInterval.Day));
+        }
+
+        [Fact]
+        public void DescendingEnumerationStopsInsideTheChunkItStartsIn()
+        {
+            using (var store = new Store())
+            {
+                var bars = Store.Bars(Store.Ticks(90, 60), Store.M1, FxPriceType.Bid);
+                new BulkHistoryWriter(store.History, store.Periodicities, Store.Monitoring).ImportBars(Store.Symbol, Store.M1, FxPriceType.Bid, bars, true);
+                DateTime from = Store.Start.AddMinutes(80), cutOff = Store.Start.AddMinutes(20);
+
+                using (var minutes = new BarChainStoreFactory(store.History, FxPriceType.Bid).GetBarChainStore(Store.Symbol, Store.M1, TimeInterval.Day))
+                    Assert.Equal(bars.Where(b => b.Time >= cutOff && b.Time <= from).Reverse(), minutes.Enumerate(Store.M1, false, from, time => time >= cutOff));
+            }
         }
 
         public static IEnumerable<object[]> Lines()

@@ -130,13 +130,15 @@ namespace ZalraVo.Server.QuoteHistory.Store
 
       var startPeriod = ChunkPeriod.Create(startFrom, source.StorageLevel);
       var startId = new ChunkId(startPeriod, startPartIndex);
-      // The chunk containing the start is tested from its aligned start, other chunks from their
+      // The chunk containing the start is tested at the aligned start time, other chunks from their
       // aligned edge in the direction of travel, so a chunk is dropped only when even its nearest
       // point fails the predicate.
       Predicate<ChunkId> takeAny = chunkId =>
                                      {
                                        var chunkPeriod = chunkId.Period;
-                                       if (chunkPeriod.Contains(startFrom) || ascending)
+                                       if (chunkPeriod.Contains(startFrom))
+                                         return takeWhile(startFrom);
+                                       if (ascending)
                                          return takeWhile(
                                            AlignQueryTime(chunkPeriod.StartsAt, periodicity, true));
                                        return takeWhile(
