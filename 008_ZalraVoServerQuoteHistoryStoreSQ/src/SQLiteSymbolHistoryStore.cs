@@ -43,13 +43,13 @@ namespace ZalraVo.Server.QuoteHistory.Store.SQLite
 
 		public static string[] ListSymbols(string historyFolderPath)
 		{
-			var fileNamesWithExtensions = Directory.GetFiles(historyFolderPath);
+			var fileNamesWithExtensions = Directory.GetFiles(historyFolderPath, "*" + DbFileExtension);
 			for (int i = 0; i < fileNamesWithExtensions.Length; i++)
 			{
 				var fileNameWithExtension = fileNamesWithExtensions[i];
 				var escapedFileName = Path.GetFileNameWithoutExtension(fileNameWithExtension);
-				// File names hold the escaped symbol, so unescaping restores the symbol; every
-				// file in the folder is listed, whatever its extension.
+				// File names hold the escaped symbol, so unescaping restores the symbol; only
+				// database files in the folder are listed.
 				fileNamesWithExtensions[i] = Uri.UnescapeDataString(escapedFileName);
 			}
 			return fileNamesWithExtensions;

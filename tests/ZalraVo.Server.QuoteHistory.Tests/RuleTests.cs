@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -211,6 +212,19 @@ namespace ZalraVo.Server.QuoteHistory.Tests
                     Assert.Equal(new byte[] { 2, 3 }, ticks.Read(chunks[1].Id).Content);
                     Assert.Equal(id, ((SQLiteChunkStore)ticks).PathToId(Store.Start.Date.Ticks));
                 }
+            }
+        }
+
+        [Fact]
+        public void SQLiteStoreListsOnlyDatabaseFilesAsSymbols()
+        {
+            using (var store = new Store())
+            {
+                store.History.CreateSymbolHistoryStore(Store.Symbol).Dispose();
+                File.WriteAllText(Path.Combine(store.Folder, Store.Symbol + ".db-journal"), "");
+                File.WriteAllText(Path.Combine(store.Folder, "readme.txt"), "");
+
+                Assert.Equal(new[] { Store.Symbol }, store.History.ListSymbols());
             }
         }
     }
