@@ -46,14 +46,14 @@ namespace ZalraVo.Server.QuoteHistory
     }
     public override bool Equals(object obj)
     {
-      if (object.ReferenceEquals((object) null, obj) || obj.GetType() != typeof (ChunkId))
+      if (object.ReferenceEquals(null, obj) || obj.GetType() != typeof (ChunkId))
         return false;
       return this.Equals((ChunkId) obj);
     }
     public bool Equals(ChunkId other)
     {
       if (other.period.Equals(this.period))
-        return (int) other.partNumber == (int) this.partNumber;
+        return other.partNumber == this.partNumber;
       return false;
     }
     public override int GetHashCode()
@@ -66,9 +66,9 @@ namespace ZalraVo.Server.QuoteHistory
     {
       string text = this.period.ToString();
       // Part 0 prints as the bare period, so a single-part period reads with no suffix.
-      if ((int) this.partNumber == 0)
+      if (this.partNumber == 0)
         return text;
-      return text + "/" + (object) this.partNumber;
+      return text + "/" + this.partNumber;
     }
     public static bool operator <(ChunkId left, ChunkId right)
     {

@@ -85,7 +85,7 @@ namespace ZalraVo.Server.QuoteHistory
     }
     public override bool Equals(object obj)
     {
-      if (object.ReferenceEquals((object) null, obj) || obj.GetType() != typeof (ChunkPeriod))
+      if (object.ReferenceEquals(null, obj) || obj.GetType() != typeof (ChunkPeriod))
         return false;
       return this.Equals((ChunkPeriod) obj);
     }
@@ -108,7 +108,7 @@ namespace ZalraVo.Server.QuoteHistory
     }
     public override string ToString()
     {
-      return string.Format("({0} - {1})", (object) this.start.ToString(this.storageLevel), (object) this.start.Add(this.storageLevel, 1).ToString(this.storageLevel));
+      return string.Format("({0} - {1})", this.start.ToString(this.storageLevel), this.start.Add(this.storageLevel, 1).ToString(this.storageLevel));
     }
     public static bool operator ==(ChunkPeriod left, ChunkPeriod right)
     {

@@ -10,7 +10,7 @@ namespace ZalraVo.Server.QuoteHistory
   [Serializable]
   public struct Crc32Hash : IEquatable<Crc32Hash>
   {
-    private static readonly IFormatProvider FormatProvider = (IFormatProvider) CultureInfo.InvariantCulture;
+    private static readonly IFormatProvider FormatProvider = CultureInfo.InvariantCulture;
     private readonly uint crc;
     public Crc32Hash(uint hash)
     {
@@ -56,7 +56,7 @@ namespace ZalraVo.Server.QuoteHistory
     }
     public override bool Equals(object obj)
     {
-      if (object.ReferenceEquals((object) null, obj) || obj.GetType() != typeof (Crc32Hash))
+      if (object.ReferenceEquals(null, obj) || obj.GetType() != typeof (Crc32Hash))
         return false;
       return this.Equals((Crc32Hash) obj);
     }

@@ -62,7 +62,7 @@ namespace SelveRel.OneClickTrading.NET.Core
                 {
                     var s = new SymbolEntry(_calculator, symbol.Value.MetaSymbolName,
                         symbol.Value.ProfitCurrency, symbol.Value.MarginCurrency);
-                    s.ContractSize = (double)symbol.Value.ContractSize;
+                    s.ContractSize = symbol.Value.ContractSize;
                     s.Hedging = symbol.Value.MarginHedge;
                     s.MarginCalcMode = symbol.Value.MarginCalcMode.ToFdkMarginMode();
                     s.MarginFactor = symbol.Value.MarginFactor;
@@ -97,7 +97,7 @@ namespace SelveRel.OneClickTrading.NET.Core
                 var account = _calculator.Accounts[0];
 
                 account.Currency = ordersInfo.AccCurrency;
-                account.Leverage = (double)ordersInfo.Leverage;
+                account.Leverage = ordersInfo.Leverage;
                 account.Trades.Clear();
 
                 foreach (var meta_order in ordersInfo._arOrders)

@@ -59,7 +59,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
 			PasswordBox passwordBox = sender as PasswordBox;
 			passwordBox.PasswordChanged -= PasswordChanged;
 
-			if (!(bool)GetIsUpdating(passwordBox))
+			if (!GetIsUpdating(passwordBox))
 			{
 				passwordBox.Password = (string)e.NewValue;
 			}

@@ -24,11 +24,11 @@ namespace ZalraVo.Common.WCF
         /// description through CreateDescription reads it.
         /// </summary>
         public ConfigurableDuplexChannelFactory(string configurationPath)
-            : base((Type)typeof(T))
+            : base(typeof(T))
         {
             this.configurationPath = configurationPath;
 
-            base.InitializeEndpoint((string)null, (EndpointAddress)null);
+            base.InitializeEndpoint((string)null, null);
         }
 
         public ConfigurableDuplexChannelFactory(Binding binding, string configurationPath)
@@ -37,7 +37,7 @@ namespace ZalraVo.Common.WCF
         }
 
         public ConfigurableDuplexChannelFactory(ServiceEndpoint serviceEndpoint, string configurationPath)
-            : base((Type)typeof(T))
+            : base(typeof(T))
         {
             this.configurationPath = configurationPath;
 
@@ -49,12 +49,12 @@ namespace ZalraVo.Common.WCF
         /// scheme-based endpoint selection.
         /// </summary>
         public ConfigurableDuplexChannelFactory(string address, string configurationPath)
-            : this(address, (EndpointAddress)null, configurationPath)
+            : this(address, null, configurationPath)
         {
         }
 
         public ConfigurableDuplexChannelFactory(Binding binding, EndpointAddress endpointAddress, string configurationPath)
-            : base((Type)typeof(T))
+            : base(typeof(T))
         {
             this.configurationPath = configurationPath;
             
@@ -67,7 +67,7 @@ namespace ZalraVo.Common.WCF
         }
 
         public ConfigurableDuplexChannelFactory(string address, EndpointAddress endpointAddress, string configurationPath)
-            : base((Type)typeof(T))
+            : base(typeof(T))
         {
             this.configurationPath = configurationPath;
             this.address = address;

@@ -411,7 +411,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                         Hi = Math.Max(existingBar.Hi, importedBar.Hi),
                         Low = Math.Min(existingBar.Low, importedBar.Low),
                         Close = existingBar.Close,
-                        Volume = (uint) volume
+                        Volume = volume
                     };
                 }
             }

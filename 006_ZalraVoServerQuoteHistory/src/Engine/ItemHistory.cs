@@ -117,7 +117,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 				// into the last stored chunk instead of opening a new one.
 				this.currentChainBuilder = chainBuilderFactory(lastChain.Id, lastChain.Items);
 
-				var savedChunks = ((IFileChunkMetadata)this.fileChunkStore).GetMetadata();
+				var savedChunks = this.fileChunkStore.GetMetadata();
 				this.metaFile = new MetaFile<TItem, TList>(savedChunks, Array<ChainChunk<TItem>>.Empty, maxId, metaFileSerializer, chunkSerializer);
                 // The stored hash of the last chunk is kept so sync can compare the current chunk
                 // with the source until a new tick changes it.
@@ -433,11 +433,11 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 									else
 									{
 										// if memory buffer is flushed then try taking last item from store
-										var savedChunks = ((IFileChunkMetadata)this.fileChunkStore).GetMetadata();
+										var savedChunks = this.fileChunkStore.GetMetadata();
 										var currentIdx = savedChunks.Keys.BinarySearchLastLesser(currentChainBuilder.ChunkId, id => id);
 
 	                                    if (currentIdx >= 0)
-										    lastInMemory = ((IChunkSource<ChainChunk<TItem>>) cachedChainStore).Read(savedChunks.Keys[currentIdx]);
+										    lastInMemory = cachedChainStore.Read(savedChunks.Keys[currentIdx]);
 									}
 
 									// A null builder means the next tick starts a new period.
@@ -761,7 +761,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 				return chunkList;
 			}
 			
-			var savedChunks = ((IFileChunkMetadata)this.fileChunkStore).GetMetadata();
+			var savedChunks = this.fileChunkStore.GetMetadata();
 			IList<ChunkId> savedKeys = savedChunks.Keys;
 			IList<Crc32Hash> savedHashes = savedChunks.Values;
 
@@ -793,7 +793,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 		private void UpdateMetaFile()
 		{
 			// Must only run with a current chain builder set, since its chunk id is read.
-			metaFile = new MetaFile<TItem, TList>(((IFileChunkMetadata)fileChunkStore).GetMetadata(), flushQueue.Values.ToArray(), currentChainBuilder.ChunkId, metaFileSerializer, chunkSerializer);
+			metaFile = new MetaFile<TItem, TList>(fileChunkStore.GetMetadata(), flushQueue.Values.ToArray(), currentChainBuilder.ChunkId, metaFileSerializer, chunkSerializer);
 		}
 
 		protected abstract MarketHistoryMetaFileReport LoadSyncMetadata(IFileHistorySource syncSource);

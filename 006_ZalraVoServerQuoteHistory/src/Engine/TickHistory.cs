@@ -54,7 +54,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
       DateTime to)
     {
       MarketHistoryFileReport marketHistoryFileReport = new MarketHistoryFileReport();
-      this.QueryHistoryFile(state, to, (MarketHistoryFileReport) marketHistoryFileReport);
+      this.QueryHistoryFile(state, to, marketHistoryFileReport);
       return marketHistoryFileReport;
     }
     protected override IList<ChainChunk<TickValue>> MergeWithCurrentPeriod(
@@ -68,17 +68,17 @@ namespace ZalraVo.Server.QuoteHistory.Engine
       IList<ChainChunk<TickValue>> chunks = syncChainsQueryResult.Chunks;
       // Capacity is the sync tick count plus 30% so the local tail can be appended without
       // regrowing; 1000 sync ticks reserve 1300.
-      TickValueList syncTicks = new TickValueList((int) ((double) chunks.Sum<ChainChunk<TickValue>>((Func<ChainChunk<TickValue>, int>) (chain => chain.Items.Count)) * 1.3));
-      chunks.ForEach<ChainChunk<TickValue>>((Action<ChainChunk<TickValue>>) (chain => syncTicks.AddRange((IEnumerable<TickValue>) chain.Items)));
-      TickValueList currentTicks = new TickValueList(localChains.Sum<ChainChunk<TickValue>>((Func<ChainChunk<TickValue>, int>) (chain => chain.Items.Count)));
-      localChains.ForEach((Action<ChainChunk<TickValue>>) (chain => currentTicks.AddRange((IEnumerable<TickValue>) chain.Items)));
+      TickValueList syncTicks = new TickValueList((int) (chunks.Sum<ChainChunk<TickValue>>(chain => chain.Items.Count) * 1.3));
+      chunks.ForEach<ChainChunk<TickValue>>(chain => syncTicks.AddRange(chain.Items));
+      TickValueList currentTicks = new TickValueList(localChains.Sum<ChainChunk<TickValue>>(chain => chain.Items.Count));
+      localChains.ForEach(chain => currentTicks.AddRange(chain.Items));
       // First() and Last() throw when the sync period has no ticks, so the caller must pass at
       // least one chunk with items.
       FeedTickId firstSyncTickId = syncTicks.First<TickValue>().Id;
       FeedTickId lastSyncTickId = syncTicks.Last<TickValue>().Id;
       // Finds where the last sync tick sits among the local ticks; a negative result is the
       // bitwise complement of the insertion point.
-      int position = currentTicks.BinarySearch<TickValue, FeedTickId>(lastSyncTickId, (Func<TickValue, FeedTickId>) (x => x.Id));
+      int position = currentTicks.BinarySearch<TickValue, FeedTickId>(lastSyncTickId, x => x.Id);
       FeedTickId? startAppendId = this.StartAppendId;
       // The last sync tick exists locally, so only the local ticks after it still need to be
       // appended.
@@ -104,7 +104,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             FeedTickId key = lastCurrentTick.Id;
             // Sync ticks newer than the last local tick are dropped, so the merged period never
             // goes past what was recorded locally.
-            int firstGreaterIndex = syncTicks.BinarySearchFirstGreater<TickValue, FeedTickId>(key, (Func<TickValue, FeedTickId>) (x => x.Id));
+            int firstGreaterIndex = syncTicks.BinarySearchFirstGreater<TickValue, FeedTickId>(key, x => x.Id);
             if (firstGreaterIndex >= 0)
               syncTicks.RemoveRange(firstGreaterIndex, syncTicks.Count - firstGreaterIndex);
             if (startAppendId.Value >= firstSyncTickId)
@@ -132,7 +132,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
           FeedTickId expectedId = currentTicks[expectedIndex].Id;
           int currentTicksCount = currentTicks.Count;
           int syncTicksCount = syncTicks.Count;
-          this.logger.Warn((Func<string>) (() => string.Format("Last tick id of the sync chain {0} is not found in the current chain. Expected position is {1}, between {2} and {3}. Current length - {4}, sync length - {5}.", (object) lastSyncTickId, (object) expectedIndex, (object) prevExpectedId, (object) expectedId, (object) currentTicksCount, (object) syncTicksCount)));
+          this.logger.Warn(() => string.Format("Last tick id of the sync chain {0} is not found in the current chain. Expected position is {1}, between {2} and {3}. Current length - {4}, sync length - {5}.", lastSyncTickId, expectedIndex, prevExpectedId, expectedId, currentTicksCount, syncTicksCount));
           // Setting position to Count makes the copy loop append nothing and clears the append
           // start.
           position = currentTicks.Count;
@@ -145,15 +145,15 @@ namespace ZalraVo.Server.QuoteHistory.Engine
         syncTicks.Add(currentTicks[i]);
       // Splits the merged ticks into chunks of at most 32767 items. Convert.ToByte throws once the
       // part index passes 255.
-      return syncTicks.Buffer<TickValue>(32767).Select<IList<TickValue>, ChainChunk<TickValue>>((Func<IList<TickValue>, int, ChainChunk<TickValue>>) ((bars, index) => new ChainChunk<TickValue>(new ChunkId(syncPeriod, Convert.ToByte(index)), bars))).ToArray<ChainChunk<TickValue>>();
+      return syncTicks.Buffer<TickValue>(32767).Select<IList<TickValue>, ChainChunk<TickValue>>((bars, index) => new ChainChunk<TickValue>(new ChunkId(syncPeriod, Convert.ToByte(index)), bars)).ToArray<ChainChunk<TickValue>>();
     }
     public override HistoryState<TickValue> GetState()
     {
       IChainChunkBuilder<TickValue> tickBuilder = this.CurrentChainBuilder;
       // Returns null until a chain builder exists.
       if (this.CurrentChainBuilder == null)
-        return (HistoryState<TickValue>) null;
-      return new HistoryState<TickValue>(tickBuilder.GetSnapshot(true), (IEnumerable<ChainChunk<TickValue>>) FlushQueue.Values, this.FirstItem, this.LastTickId);
+        return null;
+      return new HistoryState<TickValue>(tickBuilder.GetSnapshot(true), FlushQueue.Values, this.FirstItem, this.LastTickId);
     }
     protected override TickValue CreateItem(TickValue tick)
     {
@@ -173,13 +173,13 @@ namespace ZalraVo.Server.QuoteHistory.Engine
       out Crc32Hash lastSourceChunkHash)
     {
       MarketHistoryFileReport periodReport = syncSource.QueryTickHistoryFile(period.StartsAt, this.Symbol, this.includeLevel2);
-      HistoryContext context = new HistoryContext((MarketHistoryReport) periodReport);
+      HistoryContext context = new HistoryContext(periodReport);
       // A report that does not begin at the requested period start means the source has no file
       // for it, so an empty result with a zero hash is returned.
       if (periodReport.From != period.StartsAt)
       {
         lastSourceChunkHash = new Crc32Hash();
-        return new PeriodQueryResult<ChainChunk<TickValue>>(context, period, (IList<ChainChunk<TickValue>>) new ChainChunk<TickValue>[0]);
+        return new PeriodQueryResult<ChainChunk<TickValue>>(context, period, new ChainChunk<TickValue>[0]);
       }
       ChainChunk<TickValue>[] chunks = new ChainChunk<TickValue>[periodReport.Files.Length];
       Crc32Hash periodCrc32Hash = new Crc32Hash();
@@ -188,10 +188,10 @@ namespace ZalraVo.Server.QuoteHistory.Engine
         // Each call overwrites the hash, so only the last part's CRC is reported as
         // lastSourceChunkHash.
         TickValueList ticks = this.Serializer.Deserialize(periodReport.Files[partNumber].FileBytes, out periodCrc32Hash);
-        chunks[partNumber] = new ChainChunk<TickValue>(new ChunkId(period, Convert.ToByte(partNumber)), (IList<TickValue>) ticks);
+        chunks[partNumber] = new ChainChunk<TickValue>(new ChunkId(period, Convert.ToByte(partNumber)), ticks);
       }
       lastSourceChunkHash = periodCrc32Hash;
-      return new PeriodQueryResult<ChainChunk<TickValue>>(context, period, (IList<ChainChunk<TickValue>>) chunks);
+      return new PeriodQueryResult<ChainChunk<TickValue>>(context, period, chunks);
     }
   }
 }

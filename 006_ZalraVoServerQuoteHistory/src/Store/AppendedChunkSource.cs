@@ -32,18 +32,18 @@ namespace ZalraVo.Server.QuoteHistory.Store
       IList<ChunkId> ids = this.source.Ids;
       // Finds where the appended chunks start among the source ids; a negative result is
       // complemented into an index.
-      int splitIndex = source.Ids.BinarySearchFirstGreaterOrEqual<ChunkId, ChunkId>(this.appendedChunks.Keys.First<ChunkId>(), (Func<ChunkId, ChunkId>) (id => id));
+      int splitIndex = source.Ids.BinarySearchFirstGreaterOrEqual<ChunkId, ChunkId>(this.appendedChunks.Keys.First<ChunkId>(), id => id);
       if (splitIndex < 0)
         splitIndex = ~splitIndex;
       if (splitIndex == 0)
       {
         // When nothing in the source comes before the appended chunks, the appended ids form the
         // whole id list.
-        this.ids = (IList<ChunkId>) this.appendedChunks.Keys;
+        this.ids = this.appendedChunks.Keys;
       }
       else
       {
-        this.ids = (IList<ChunkId>) new ConcatListAdapter<ChunkId>(new RangeList<ChunkId, IList<ChunkId>>(ids, 0, splitIndex), (IList<ChunkId>) this.appendedChunks.Keys);
+        this.ids = new ConcatListAdapter<ChunkId>(new RangeList<ChunkId, IList<ChunkId>>(ids, 0, splitIndex), this.appendedChunks.Keys);
       }
     }
     public TimeInterval StorageLevel
@@ -69,7 +69,7 @@ namespace ZalraVo.Server.QuoteHistory.Store
       // the source; the default value is returned for them.
       if (id < this.ids.First<ChunkId>() || id >= this.appendedChunks.Keys.First<ChunkId>())
         return default (TChunk);
-      return this.source.Read(id, (ITransaction) null);
+      return this.source.Read(id, null);
     }
   }
 }

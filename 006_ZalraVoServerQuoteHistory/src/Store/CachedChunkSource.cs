@@ -45,16 +45,16 @@ namespace ZalraVo.Server.QuoteHistory.Store
     public TChunk Read(ChunkId id, ITransaction transaction = null)
     {
       // The transaction is used only when the chunk is not in the cache yet.
-      return (TChunk) this.cache.GetOrAdd(CachedChunkSource<TChunk>.CreateCacheKey(id), (Func<string, object>) (key => (object) this.source.Read(id, transaction)));
+      return (TChunk) this.cache.GetOrAdd(CachedChunkSource<TChunk>.CreateCacheKey(id), key => this.source.Read(id, transaction));
     }
     protected static string CreateCacheKey(ChunkId chunkId)
     {
       // Storage level is left out of the key, so one cache must serve a single storage level, or
       // periods at different levels with the same start will collide.
       string key = chunkId.Period.StartsAt.ToString("s");
-      if ((int) chunkId.PartNumber == 0)
+      if (chunkId.PartNumber == 0)
         return key;
-      return key + "/" + (object) chunkId.PartNumber;
+      return key + "/" + chunkId.PartNumber;
     }
   }
 }

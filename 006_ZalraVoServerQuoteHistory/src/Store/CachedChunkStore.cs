@@ -6,7 +6,7 @@ namespace ZalraVo.Server.QuoteHistory.Store
   {
     private readonly IChunkStore<TChunk> store;
     public CachedChunkStore(ICache cache, IChunkStore<TChunk> store)
-      : base(cache, (IChunkSource<TChunk>) store)
+      : base(cache, store)
     {
       this.store = store;
     }
@@ -15,7 +15,7 @@ namespace ZalraVo.Server.QuoteHistory.Store
       // The store is written before the cache, so a failed write never leaves a cached chunk that
       // was not stored.
       this.store.Write(file, transaction);
-      this.Cache.AddOrUpdate(CachedChunkSource<TChunk>.CreateCacheKey(file.Id), (object) file);
+      this.Cache.AddOrUpdate(CachedChunkSource<TChunk>.CreateCacheKey(file.Id), file);
     }
     public void Delete(ChunkId chunkId, ITransaction transaction = null)
     {

@@ -213,7 +213,7 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin.ViewModel
         {
             get
             {
-                return (decimal)_ps.Transparency;
+                return _ps.Transparency;
             }
             set
             {
