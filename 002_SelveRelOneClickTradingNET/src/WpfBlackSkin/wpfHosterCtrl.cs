@@ -248,9 +248,8 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
             _hostHandle = (IntPtr) trader.Hwnd;
             IntPtr child = Handle;
 
-            // WS_VISIBLE = 0x10000000, WS_CLIPCHILDREN = 0x02000000
-            WinApiStaff.SetWindowLong(child, WinApiStaff.GWL_STYLE, WinApiStaff.WS_CHILD | 0x10000000L | 0x02000000L);
-            WinApiStaff.SetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE, WinApiStaff.GetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE) | 0x02000000L);
+            WinApiStaff.SetWindowLong(child, WinApiStaff.GWL_STYLE, WinApiStaff.WS_CHILD | WinApiStaff.WS_VISIBLE | WinApiStaff.WS_CLIPCHILDREN);
+            WinApiStaff.SetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE, WinApiStaff.GetWindowLong(_hostHandle, WinApiStaff.GWL_STYLE) | WinApiStaff.WS_CLIPCHILDREN);
 
             WinApiStaff.SetParent(child, _hostHandle);
 

@@ -238,7 +238,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             // Splits the bars into chunks of at most 32767 bars. Convert.ToByte throws if more
             // than 256 chunks result.
             return syncBars
-                .Buffer(32767)
+                .Buffer(SymbolHistory.MaxCountPerChunk)
                 .Select((bars, index) => new ChainChunk<HistoryBar>(new ChunkId(syncPeriod, Convert.ToByte(index)), bars))
                 .ToArray();
         }
@@ -328,7 +328,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                 var bar = report.LastBar.Value;
                 var lastChunkIdx = items.Count - 1;
 
-                if (lastChunkIdx >= 0 && items[lastChunkIdx].Count < 32767)
+                if (lastChunkIdx >= 0 && items[lastChunkIdx].Count < SymbolHistory.MaxCountPerChunk)
                 {
                     items[lastChunkIdx].Add(bar);
                 }
@@ -422,7 +422,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
             );
 
             var resultChains = memBars
-                .Buffer(32767)
+                .Buffer(SymbolHistory.MaxCountPerChunk)
                 .Select((bars, index) => new ChainChunk<HistoryBar>(new ChunkId(syncPeriod, Convert.ToByte(index)), bars))
                 .ToArray();
 

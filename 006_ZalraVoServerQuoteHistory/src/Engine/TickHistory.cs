@@ -145,7 +145,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
         syncTicks.Add(currentTicks[i]);
       // Splits the merged ticks into chunks of at most 32767 items. Convert.ToByte throws once the
       // part index passes 255.
-      return syncTicks.Buffer<TickValue>(32767).Select<IList<TickValue>, ChainChunk<TickValue>>((bars, index) => new ChainChunk<TickValue>(new ChunkId(syncPeriod, Convert.ToByte(index)), bars)).ToArray<ChainChunk<TickValue>>();
+      return syncTicks.Buffer<TickValue>(SymbolHistory.MaxCountPerChunk).Select<IList<TickValue>, ChainChunk<TickValue>>((bars, index) => new ChainChunk<TickValue>(new ChunkId(syncPeriod, Convert.ToByte(index)), bars)).ToArray<ChainChunk<TickValue>>();
     }
     public override HistoryState<TickValue> GetState()
     {

@@ -830,7 +830,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
             byte chunkIdx = 0;
             // Each part holds at most 32767 items, and the byte index allows 256 parts, so a
             // period fits at most 8388352 items before the index wraps.
-            foreach (var buffer in items.Buffer(32767))
+            foreach (var buffer in items.Buffer(SymbolHistory.MaxCountPerChunk))
             {
                 var id = new ChunkId(period, chunkIdx);
                 var chunk = new ChainChunk<T>(id, buffer);

@@ -222,7 +222,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                 byte minute = 0;
                 // The chunk index is a byte and a day's ticks are split into parts of 32767.
                 // The assert expects fewer than 60 parts.
-                foreach (var minuteTicks in mergedTicks.Buffer(32767))
+                foreach (var minuteTicks in mergedTicks.Buffer(SymbolHistory.MaxCountPerChunk))
                 {
                     ticksStore.Write(new ChainChunk<TickValue>(new ChunkId(period, minute), minuteTicks), null);
                     minute++;
