@@ -597,22 +597,22 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 				fileChunkStore.Write(current, transaction);
 			}
 
-			if (transaction != null)
-			{
-				// Queued chains are removed only after commit, so a rollback leaves them queued
-				// for the next flush.
-				transaction.WhenCommitted.Subscribe(_ =>
-				{
-					using (this.appendLock.GetWriteLock())
-						for (var i = state.FlushQueue.Count - 1; i >= 0; i--)
-							flushQueue.Remove(state.FlushQueue[i].Id);
-				});
-			}
-			else
+			Action removeFlushed = () =>
 			{
 				using (this.appendLock.GetWriteLock())
 					for (var i = state.FlushQueue.Count - 1; i >= 0; i--)
 						flushQueue.Remove(state.FlushQueue[i].Id);
+			};
+
+			if (transaction != null)
+			{
+				// Queued chains are removed only after commit, so a rollback leaves them queued
+				// for the next flush.
+				transaction.WhenCommitted.Subscribe(_ => removeFlushed());
+			}
+			else
+			{
+				removeFlushed();
 			}
 		}
 
