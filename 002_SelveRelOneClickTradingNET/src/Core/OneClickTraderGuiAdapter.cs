@@ -240,7 +240,7 @@ namespace SelveRel.OneClickTrading.NET.Core
         {
             // Same handle check as BeginInvoke; if the handle is missing, RaiseClosing never runs
             // and the dispatcher reference is not cleared.
-            if (m_dispatcher != null && m_dispatcher.IsHandleCreated)
+            if (CanDispatch())
                 m_dispatcher.Invoke(handler);
         }
 

@@ -616,12 +616,10 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
             if (disposing)
             {
+                if (components != null)
+                    components.Dispose();
                 _timer.Dispose();
             }
             base.Dispose(disposing);
