@@ -494,14 +494,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                                 // Null marks a period to empty; its stored bars inside the rebuilt
                                 // range are dropped and the rest are written back.
                                 if (buffer.Value == null)
-                                {
-                                    var keptBars = chainStore.Enumerate(periodicity, true, period.StartsAt, time => time < period.EndsAt, transaction)
-                                        .Where(bar => bar.Time < periodicity.GetPeriodStartTime(from) || bar.Time > to)
-                                        .ToArray();
-                                    DeleteChunks(chainStore.ChunkStore, idsToRead.Where(chunkId => chunkId.Period == period).ToArray(), transaction);
-                                    WriteChunks(chainStore, period, keptBars, transaction);
-                                    return keptBars;
-                                }
+                                    return RewritePeriodWithout(chainStore, periodicity, period, idsToRead.Where(chunkId => chunkId.Period == period).ToArray(), periodicity.GetPeriodStartTime(from), to, transaction);
                                 var bars = buffer.Value ?? Enumerable.Empty<HistoryBar>();
                                 return ImportPeriod(period, periodicity, true, bars, chainStore, EqualityComparer<HistoryBar>.Default, transaction);
                             });
@@ -726,13 +719,7 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                     // filtered and rewritten, while inner periods are deleted whole.
                     if (chunkPeriod == startPeriod || chunkPeriod == endPeriod)
                     {
-                        var ticks = chainStore.Enumerate(TickHistory.TickPeriodicity, true, chunkPeriod.StartsAt, time => time < chunkPeriod.EndsAt, transaction)
-                            .Where(item => item.Time < from || item.Time > to)
-                            .ToArray();
-                        // Old chunk parts are deleted before rewriting, so a period shrinking to
-                        // fewer parts leaves no stale part behind.
-                        DeleteChunks(fileStore, chunkIds, transaction);
-                        WriteChunks(chainStore, chunkPeriod, ticks, transaction);
+                        RewritePeriodWithout(chainStore, TickHistory.TickPeriodicity, chunkPeriod, chunkIds, from, to, transaction);
                     }
                     else
                     {
@@ -813,6 +800,23 @@ namespace ZalraVo.Server.QuoteHistory.Interoperability
                     positionedItems[i] = new PositionNotification<T>(positionedItems[i].Value, PositionKind.Middle);
             }
             return positionedItems;
+        }
+
+        /// <summary>
+        /// Rewrites one period without its items from 'from' to 'to', both inclusive, and returns
+        /// the items kept. Old chunk parts are deleted before rewriting, so a period shrinking to
+        /// fewer parts leaves no stale part behind.
+        /// </summary>
+        private T[] RewritePeriodWithout<T, TList>(ChainStore<T, TList> chainStore, Periodicity periodicity, ChunkPeriod period, IList<ChunkId> chunkIds, DateTime from, DateTime to, ITransaction transaction)
+            where T : ITimeStamped
+            where TList : IList<T>, new()
+        {
+            var kept = chainStore.Enumerate(periodicity, true, period.StartsAt, time => time < period.EndsAt, transaction)
+                .Where(item => item.Time < from || item.Time > to)
+                .ToArray();
+            DeleteChunks(chainStore.ChunkStore, chunkIds, transaction);
+            WriteChunks(chainStore, period, kept, transaction);
+            return kept;
         }
 
         private void DeleteChunks(IChunkStore<FileChunk> chunkStore, IList<ChunkId> chunkIds, ITransaction transaction = null)
