@@ -26,7 +26,11 @@ namespace ToASCII
 
                 Console.WriteLine(String.Format("File {0} has been converted to ASCII Encoding", FileName));
             }
-            catch { }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
+                Environment.ExitCode = 1;
+            }
         }
     }
 }

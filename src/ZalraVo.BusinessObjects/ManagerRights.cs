@@ -838,8 +838,8 @@ namespace ZalraVo.BusinessObjects
         }
 
         /// <summary>
-        /// Symbols already added under this security keep the replaced permission object, because a
-        /// new object is created here rather than updated in place.
+        /// A new permission object replaces the old one, also for the symbols already added under
+        /// this security.
         /// </summary>
         public void UpdateSymbolSecurity(short id, string security, int rights)
         {
@@ -850,6 +850,8 @@ namespace ZalraVo.BusinessObjects
                 ManagerRightsSecurity sec = ManagerRightsSecurity.Create(id, security, rights);
                 _securitiesById[id] = security;
                 _securitiesByName[security] = sec;
+                foreach (var symbol in _symbolsByName.Where(s => s.Value.SecurityId == id).Select(s => s.Key).ToList())
+                    _symbolsByName[symbol] = sec;
             }
             finally { _lock.ExitWriteLock(); }
         }
@@ -974,7 +976,12 @@ namespace ZalraVo.BusinessObjects
             n.SeeJournal = this.SeeJournal;
             n.PerformRollover = this.PerformRollover;
             n.DropSessions = this.DropSessions;
-            n.InitializeSymbolsAndGroupsPerms(_groupsById, _groupsByName, _securitiesById, _securitiesByName, _symbolsById, _symbolsByName);
+            try
+            {
+                _lock.EnterReadLock();
+                n.InitializeSymbolsAndGroupsPerms(_groupsById, _groupsByName, _securitiesById, _securitiesByName, _symbolsById, _symbolsByName);
+            }
+            finally { _lock.ExitReadLock(); }
             return n;
         }
     }

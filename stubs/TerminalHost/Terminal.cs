@@ -81,7 +81,7 @@ namespace TerminalHost
                         Send(MetaSubscribeOnSymbol, args => { args.WriteAString(words[1]); args.WriteInt32(depth); });
                         return true;
                     case "unsubscribe":
-                        Send(MetaUnsubscribeOnSymbol, args => { args.WriteAString(words[1]); args.WriteInt32(0); });
+                        Send(MetaUnsubscribeOnSymbol, args => args.WriteAString(words[1]));
                         return true;
                     case "orders":
                         Orders(words);

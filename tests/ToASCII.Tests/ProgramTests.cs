@@ -36,9 +36,22 @@ namespace ToASCII.Tests
         }
 
         [Fact]
-        public void MissingArgumentsPrintNothing()
+        public void MissingArgumentsFailWithAMessageAndExitCode()
         {
-            Assert.Equal("", RunMain());
+            var error = new StringWriter();
+            var saved = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                Assert.Equal("", RunMain());
+                Assert.Equal(1, Environment.ExitCode);
+            }
+            finally
+            {
+                Console.SetError(saved);
+                Environment.ExitCode = 0;
+            }
+            Assert.NotEqual("", error.ToString());
         }
     }
 }

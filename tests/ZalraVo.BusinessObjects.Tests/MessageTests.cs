@@ -85,6 +85,7 @@ namespace ZalraVo.BusinessObjects.Tests
             Assert.Equal("EURUSD", error.Message);
             Assert.Equal("[Fault] SymbolNotFound(100) EURUSD", error.Details.ToString());
             Assert.Equal("ServerFaultException<SymbolNotFoundFault>(EURUSD)", error.ToString());
+            Assert.Equal("[Fault] Timeout(51) late", new OperationTimeoutFault { Message = "late" }.ToString());
         }
 
         [Fact]

@@ -52,6 +52,10 @@ namespace ZalraVo.BusinessObjects.Tests
             Assert.True(manager.CheckSeeSymbolTicks("EURUSD"));
             Assert.False(manager.CheckSendSymbolTicks("EURUSD") || manager.CheckSeeSymbol("GOLD"));
             Assert.Equal("retail", manager.GetVisibleGroupsString());
+
+            // New rights of a security reach the symbols already under it.
+            manager.UpdateSymbolSecurity(1, "forex", 2);
+            Assert.False(manager.CheckSeeSymbolTicks("EURUSD"));
         }
 
         [Fact]

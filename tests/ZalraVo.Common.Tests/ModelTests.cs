@@ -49,6 +49,7 @@ namespace ZalraVo.Common.Tests
 
                 tx.Commit();
                 Assert.Equal(ModelTransactionStates.Committed, tx.State);
+                Assert.Throws<InvalidOperationException>(() => tx.Commit());
             }
 
             Assert.Equal(new[] { "apply Modified" }, a.Calls);
@@ -107,7 +108,7 @@ namespace ZalraVo.Common.Tests
         }
 
         [Fact]
-        public void RefusesIllegalChangesAndSurvivesFailingHooks()
+        public void RefusesIllegalChangesAndAFailingApplyFailsTheCommit()
         {
             var a = new Item("a") { FailApply = true };
             Assert.Throws<InvalidOperationException>(() => a.Change());
@@ -126,12 +127,14 @@ namespace ZalraVo.Common.Tests
                 Assert.Throws<InvalidOperationException>(() => new Item("n", true).Remove());
                 list.Add(late);
 
-                tx.Commit();
-                Assert.Throws<InvalidOperationException>(() => tx.Commit());
+                Assert.Throws<FormatException>(() => tx.Commit());
+                Assert.Equal(ModelTransactionStates.Active, tx.State);
             }
 
-            Assert.Equal(new[] { "apply Removed" }, a.Calls);
-            Assert.Equal(new[] { "apply Added" }, late.Calls);
+            // Disposing the failed transaction rolls back the removal and the addition.
+            Assert.Equal(new[] { "apply Removed", "undo Added", "rollback Removed" }, a.Calls);
+            Assert.Equal(new[] { "undo Unchanged", "rollback Added" }, late.Calls);
+            Assert.Empty(list);
         }
     }
 }

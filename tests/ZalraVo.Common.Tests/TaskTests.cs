@@ -206,5 +206,23 @@ namespace ZalraVo.Common.Tests
             Assert.True(Wait.Until(() => late.IsCanceled));
             Assert.IsType<InvalidCastException>(Assert.Throws<AggregateException>(() => wrong.Wait(Wait.Long)).InnerException);
         }
+
+        static IEnumerable<Task> Scheduled(List<System.Threading.Tasks.TaskScheduler> seen)
+        {
+            seen.Add(System.Threading.Tasks.TaskScheduler.Current);
+            yield break;
+        }
+
+        [Fact]
+        public void AContinuationStartsOnItsFactorysScheduler()
+        {
+            var scheduler = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+            var factory = new TaskFactory(scheduler);
+            var seen = new List<System.Threading.Tasks.TaskScheduler>();
+
+            Assert.True(Coroutine.AddContinuation(Task.FromResult(0), Scheduled(seen), factory).Wait(Wait.Long));
+            Assert.True(Coroutine.AddContinuation(Task.FromResult(0), t => Scheduled(seen), factory).Wait(Wait.Long));
+            Assert.Equal(new[] { scheduler, scheduler }, seen);
+        }
     }
 }

@@ -205,7 +205,7 @@ namespace SelveRel.OneClickTrading.NET.Core
 		{
 			if (_dfe != null)
 			{
-				MetaSubscribeOnSymbolEventArgs info = new MetaSubscribeOnSymbolEventArgs(data, m_converter);
+				MetaUnsubscribeOnSymbolEventArgs info = new MetaUnsubscribeOnSymbolEventArgs(data, m_converter);
 				if (!String.IsNullOrEmpty(info.Symbol))
 				{
 					string metaCompanySymbol = info.Symbol + SymbolPostfix;

@@ -215,7 +215,9 @@ namespace SelveRel.OneClickTrading.NET.WpfBlackSkin
                 if (pos.X != 0 && pos.Y != 0)
                 {
                     // Clamps the window inside the combined bounds of all screens so it cannot
-                    // open off-screen.
+                    // open off-screen. Its handle is made first: only then is it sized to its
+                    // content, so that ActualWidth and ActualHeight are known.
+                    new WindowInteropHelper(_settWnd).EnsureHandle();
                     System.Drawing.Size r = GetScreensSize();
                     if (pos.X + _settWnd.ActualWidth > r.Width)
                         pos.X = r.Width - (Int32)_settWnd.ActualWidth;

@@ -180,14 +180,11 @@ namespace ZalraVo.BusinessObjects.Messaging
         }
     }
 
-    /// <summary>
-    /// The code is passed exactly as written; clients see this code, not a timeout-specific one.
-    /// </summary>
     [DataContract]
     public class OperationTimeoutFault : ServerFault
     {
         public OperationTimeoutFault()
-            : base(FaultCodes.TradeNotAllowed)
+            : base(FaultCodes.Timeout)
         {
         }
     }

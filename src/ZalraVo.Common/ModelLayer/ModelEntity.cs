@@ -183,7 +183,8 @@ namespace ZalraVo.Common.ModelLayer
 
         /// <summary>
         /// postponed closes only a step and keeps the flags. The final commit state is taken before
-        /// EndStep resets State. Exceptions from overrides are swallowed so the step still closes.
+        /// EndStep resets State. An exception from OnApplyStep is swallowed so the step still
+        /// closes; one from OnApply leaves the state and flags as they are and fails the commit.
         /// </summary>
         void ITransactionResource.ApplyCommit(bool postponed)
         {
@@ -196,11 +197,7 @@ namespace ZalraVo.Common.ModelLayer
             catch { }
             if (!postponed)
             {
-                try
-                {
-                    OnApply(commitState);
-                }
-                catch { }
+                OnApply(commitState);
                 // A removal, also of an entity added in this transaction, is raised to the owning
                 // collections, which drop the entity.
                 if (IsRemoved || HasBeenRemoved)

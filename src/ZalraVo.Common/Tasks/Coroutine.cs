@@ -71,14 +71,14 @@ namespace ZalraVo.Common.Tasks
             var targetCoro = new Coroutine<object>(coroutineEnumerable, CancellationToken.None, factory);
             // The coroutine's first step runs whatever way the antecedent ended, so a failed or
             // canceled task still starts it.
-            task.ContinueWith(t => targetCoro.MoveNextInternal());
+            task.ContinueWith(t => targetCoro.MoveNextInternal(), CancellationToken.None, TaskContinuationOptions.None, targetCoro.GetScheduler());
             return targetCoro.Task;
         }
 
         public static Task<T> AddContinuation<T>(Task task, IEnumerable<Task> coroutineEnumerable, TaskFactory factory = null)
         {
             var targetCoro = new Coroutine<T>(coroutineEnumerable, CancellationToken.None, factory);
-            task.ContinueWith(t => targetCoro.MoveNextInternal());
+            task.ContinueWith(t => targetCoro.MoveNextInternal(), CancellationToken.None, TaskContinuationOptions.None, targetCoro.GetScheduler());
             return targetCoro.Task;
         }
 
@@ -87,14 +87,14 @@ namespace ZalraVo.Common.Tasks
             var targetCoro = new Coroutine<object>(null, CancellationToken.None, factory);
             // The sequence is built only after the antecedent finishes, so the function can
             // inspect its result; a throw from it faults the returned task.
-            task.ContinueWith(t => targetCoro.CreateAndMoveNextInternal(() => coroutineFactoryFunc.Invoke(t)));
+            task.ContinueWith(t => targetCoro.CreateAndMoveNextInternal(() => coroutineFactoryFunc.Invoke(t)), CancellationToken.None, TaskContinuationOptions.None, targetCoro.GetScheduler());
             return targetCoro.Task;
         }
 
         public static Task<T> AddContinuation<T>(Task task, Func<Task, IEnumerable<Task>> coroutineFactoryFunc, TaskFactory factory = null)
         {
             var targetCoro = new Coroutine<T>(null, CancellationToken.None, factory);
-            task.ContinueWith(t => targetCoro.CreateAndMoveNextInternal(() => coroutineFactoryFunc.Invoke(t)));
+            task.ContinueWith(t => targetCoro.CreateAndMoveNextInternal(() => coroutineFactoryFunc.Invoke(t)), CancellationToken.None, TaskContinuationOptions.None, targetCoro.GetScheduler());
             return targetCoro.Task;
         }
 
@@ -127,7 +127,7 @@ namespace ZalraVo.Common.Tasks
 
         public void Continue(Task taskToContinue, TaskContinuationOptions options = TaskContinuationOptions.None)
         {
-            taskToContinue.ContinueWith(t => MoveNextInternal(), options);
+            taskToContinue.ContinueWith(t => MoveNextInternal(), CancellationToken.None, options, GetScheduler());
         }
 
         private TaskScheduler GetScheduler()

@@ -111,7 +111,8 @@ namespace ZalraVo.Server.QuoteHistory.Engine
 
             localChains.ForEach(chain => currentBars.AddRange(chain.Items));
 
-            var lastCurrentBar = currentBars.Last();
+            // Read only where there are local bars.
+            var lastCurrentBar = currentBars.LastOrDefault();
 
             // A non-negative result means the local history has a bar at the last synced bar's
             // time. A negative result is the bitwise complement of the index where that time would
@@ -189,7 +190,7 @@ namespace ZalraVo.Server.QuoteHistory.Engine
                 }
                 else
                 {
-                    if (startAppendId != null)
+                    if (startAppendId != null && currentBars.Count > 0)
                     {
                         // removing bars which lay in the past to fix missing ticks
                         int i = syncBars.Count - 1;

@@ -100,13 +100,17 @@ namespace ZalraVo.Server.QuoteHistory.Engine
         {
           if (startAppendId.HasValue)
           {
-            TickValue lastCurrentTick = currentTicks.Last<TickValue>();
-            FeedTickId key = lastCurrentTick.Id;
-            // Sync ticks newer than the last local tick are dropped, so the merged period never
-            // goes past what was recorded locally.
-            int firstGreaterIndex = syncTicks.BinarySearchFirstGreater<TickValue, FeedTickId>(key, x => x.Id);
-            if (firstGreaterIndex >= 0)
-              syncTicks.RemoveRange(firstGreaterIndex, syncTicks.Count - firstGreaterIndex);
+            // With no local tick in the period no sync tick is dropped.
+            if (currentTicks.Count > 0)
+            {
+              TickValue lastCurrentTick = currentTicks.Last<TickValue>();
+              FeedTickId key = lastCurrentTick.Id;
+              // Sync ticks newer than the last local tick are dropped, so the merged period never
+              // goes past what was recorded locally.
+              int firstGreaterIndex = syncTicks.BinarySearchFirstGreater<TickValue, FeedTickId>(key, x => x.Id);
+              if (firstGreaterIndex >= 0)
+                syncTicks.RemoveRange(firstGreaterIndex, syncTicks.Count - firstGreaterIndex);
+            }
             if (startAppendId.Value >= firstSyncTickId)
               this.StartAppendId = new FeedTickId?(new FeedTickId(syncPeriod.StartsAt));
           }
